@@ -1,0 +1,69 @@
+using System.Collections.Concurrent;
+using System.Configuration;
+using System.Runtime.CompilerServices;
+using Bootstrap2;
+
+namespace Util.Common
+{
+	/// <summary>
+	/// 频率控制助手类。
+	/// </summary>
+	public static class FrequencyHelper
+	{
+		private static int _interval;
+
+		private static ConcurrentDictionary<string, RateWindow> _windows;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static FrequencyHelper()
+		{
+			_interval = 10;
+			_windows = new ConcurrentDictionary<string, RateWindow>();
+			int f = 0;
+			if (int.TryParse(ConfigurationManager.AppSettings[RuntimeStartup.GetString(1142)], out f))
+			{
+				_interval = f;
+			}
+			_interval *= 10000;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static bool IsValid(string account = null, int milliseconds = 0)
+		{
+			return true;
+		}
+
+		private struct RateWindow
+		{
+			private long _startTicks;
+
+			private long _hits;
+
+			public long StartTicks
+			{
+				[MethodImpl(MethodImplOptions.NoInlining)]
+				get
+				{
+					return 0L;
+				}
+				[MethodImpl(MethodImplOptions.NoInlining)]
+				set
+				{
+				}
+			}
+
+			public long Hits
+			{
+				[MethodImpl(MethodImplOptions.NoInlining)]
+				get
+				{
+					return 0L;
+				}
+				[MethodImpl(MethodImplOptions.NoInlining)]
+				set
+				{
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using System.Runtime.CompilerServices;
+
+namespace Util.Common
+{
+	/// <summary>
+	/// 锁帮助类。
+	/// </summary>
+	public class Locker
+	{
+		private object _syncRoot;
+
+		private bool _isLocked;
+
+		/// <summary>
+		/// 是否已锁定。
+		/// </summary>
+		public bool IsLocked
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// 锁定。
+		/// </summary>
+		/// <returns>是否锁定成功。</returns>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool Locked()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// 解除锁定。
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool UnLock()
+		{
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Locker()
+		{
+		}
+	}
+}

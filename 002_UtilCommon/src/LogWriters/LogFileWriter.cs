@@ -1,0 +1,24 @@
+using System.Text;
+using System.Runtime.CompilerServices;
+
+namespace LogWriters
+{
+    internal class LogFileWriter
+    {
+        /// <summary>
+        /// Being readonly, this lock object cannot be swapped after construction, so every caller
+        /// of one instance locks the same object.
+        /// </summary>
+        private readonly object syncRoot;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EnsureDirectory(string path)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteText(string path, string text, Encoding encoding, bool append = true)
+        {
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Runtime.CompilerServices;
+using LogWriters;
+
+namespace Util.Common
+{
+    ///<summary>
+    /// 写文本日志类
+    ///<summary>
+    public sealed class Logger
+    {
+        private static string currentLogPath = string.Empty;
+
+        /// <summary>
+        /// Logging starts on and is switched off only by the static constructor below.
+        /// </summary>
+        private static bool isWriteLog = true;
+
+        [Serializable]
+        private sealed class SingletonHolder
+        {
+            public static readonly SingletonHolder Instance;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            static SingletonHolder()
+            {
+
+                Instance = new SingletonHolder();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public SingletonHolder()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal string ResolveName()
+            {
+
+                return null;
+            }
+
+    }
+        
+        /// <summary>
+        /// Dictionary does no locking of its own, so concurrent access to this map needs an outside
+        /// lock such as syncRoot.
+        /// </summary>
+        private static Dictionary<string, LogFileWriter> writers = new Dictionary<string, LogFileWriter>();
+
+        private static object syncRoot = new object();
+
+        /// <summary>
+        /// With isThreadSafe true, ResolveName runs at most once even when threads race on first
+        /// use, and an exception it throws is cached and rethrown on every later read.
+        /// </summary>
+        private static Lazy<string> defaultLogPath = new Lazy<string>(new Func<string>(SingletonHolder.Instance.ResolveName), true);
+
+        public static bool IsUseedLogger
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+
+                return true;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static Logger()
+        {
+
+            // A missing key keeps logging on. Any present value other than "true" or "1", after
+            // trimming and lower-casing, turns it off: " TRUE " keeps it on, "yes" or "false"
+            // turns it off.
+            string text = ConfigurationManager.AppSettings["IsWriteLog"];
+
+            if(text != null)
+            {
+                string text2 = text.Trim().ToLower();
+
+                if(!(text2 == "true") && !(text2 == "1"))
+                {
+                    isWriteLog = false;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Write(string info, string title = null, string logpath = null, string encoding = null, bool newLine = true)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteInfo(string info, string title = null, string logpath = null, string encoding = null)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteLine(string info, string title = null, string logpath = null, string encoding = null)
+        {
+        }
+
+}
+}
