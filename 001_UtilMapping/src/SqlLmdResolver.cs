@@ -57,13 +57,14 @@ namespace Util.Mapping
         /// <param name="whereType">SQL条件类型</param>
         public void ResolveExpression( Expression expression = null, SqlWhereType whereType = SqlWhereType.And )
         {
-            // Each call gets a fresh inner resolver built with the same config, so nothing from an
-            // earlier call is carried into it.
-            SqlLmdResolverInner resolver = new SqlLmdResolverInner( _Config );
+            // Each call gets a fresh inner resolver built with the same config. It starts from the
+            // condition and parameter count so far, joins this call's condition to it by whereType
+            // and numbers its parameters on, so names stay unique across calls.
+            SqlLmdResolverInner resolver = new SqlLmdResolverInner( _Config ) { SqlWhere = _SqlWhere, ParameterIndex = ParameterIndex };
             resolver.Resolve( expression, whereType );
+            ParameterIndex = resolver.ParameterIndex;
 
-            if ( string.IsNullOrWhiteSpace( _SqlWhere ) )
-                _SqlWhere = resolver.SqlWhere;
+            _SqlWhere = resolver.SqlWhere;
 
             // The first call adopts the inner resolver's own list as Parameters. Later calls
             // append to that list, so parameters from every call are kept in call order.

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Runtime.CompilerServices;
 
 namespace Util.Common
@@ -14,7 +17,11 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] GetBytesByHexString(string hexString)
 		{
-			return null;
+			string hex = hexString.Replace("0x", "").Replace("0X", "").Replace(" ", "");
+			byte[] bytes = new byte[hex.Length / 2];
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+			return bytes;
 		}
 
 		/// <summary>
@@ -23,7 +30,7 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string BytesToHexString(byte[] bytes)
 		{
-			return null;
+			return BitConverter.ToString(bytes).Replace("-", " ");
 		}
 
 		/// <summary>
@@ -32,7 +39,24 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] BytesReplace(byte[] bytes, string oldStr, string newStr)
 		{
-			return null;
+			byte[] oldBytes = GetBytesByHexString(oldStr);
+			byte[] newBytes = GetBytesByHexString(newStr);
+			List<byte> result = new List<byte>(bytes.Length);
+			int i = 0;
+			while (i < bytes.Length)
+			{
+				int j = 0;
+				while (j < oldBytes.Length && i + j < bytes.Length && bytes[i + j] == oldBytes[j])
+					j++;
+				if (oldBytes.Length > 0 && j == oldBytes.Length)
+				{
+					result.AddRange(newBytes);
+					i += oldBytes.Length;
+				}
+				else
+					result.Add(bytes[i++]);
+			}
+			return result.ToArray();
 		}
 
 		/// <summary>
@@ -41,7 +65,15 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsUtf8Bytes(byte[] buff)
 		{
-			return true;
+			try
+			{
+				new UTF8Encoding(false, true).GetCharCount(buff);
+				return true;
+			}
+			catch (DecoderFallbackException)
+			{
+				return false;
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Runtime.CompilerServices;
 
 namespace Util.Common
@@ -16,11 +19,20 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DtoBuilder()
 		{
+			_nameCounts = new Dictionary<string, int>();
+			_typeMappings = new Dictionary<Type, TypeMapping>();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResolveNested(Type type, Type ownerType)
 		{
+			if (type.IsArray)
+				ResolveNested(type.GetElementType(), ownerType);
+			else if (type.IsGenericType)
+				foreach (Type argument in type.GetGenericArguments())
+					ResolveNested(argument, ownerType);
+			else if (type.IsClass && type != typeof(string) && type.Assembly != typeof(object).Assembly)
+				ResolveType(type);
 		}
 
 		/// <summary>
@@ -29,6 +41,34 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ResolveType(Type type)
 		{
+			if (_typeMappings.ContainsKey(type))
+				return;
+			int count;
+			_nameCounts.TryGetValue(type.Name, out count);
+			_nameCounts[type.Name] = count + 1;
+			_typeMappings[type] = new TypeMapping { SourceName = type.FullName, TargetName = type.Name + (count > 0 ? count.ToString() : "") + "Dto" };
+			foreach (PropertyInfo property in GetProperties(type))
+				ResolveNested(property.PropertyType, type);
+		}
+
+		private static IEnumerable<PropertyInfo> GetProperties(Type type)
+		{
+			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0);
+		}
+
+		private string GetTypeName(Type type)
+		{
+			TypeMapping mapping;
+			if (_typeMappings.TryGetValue(type, out mapping))
+				return mapping.TargetName;
+			if (type.IsArray)
+				return GetTypeName(type.GetElementType()) + "[]";
+			if (type.IsGenericType)
+			{
+				string name = type.GetGenericTypeDefinition().FullName;
+				return name.Substring(0, name.IndexOf('`')).Replace('+', '.') + "<" + string.Join(", ", type.GetGenericArguments().Select(GetTypeName)) + ">";
+			}
+			return type.FullName.Replace('+', '.');
 		}
 
 		/// <summary>
@@ -37,7 +77,8 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetDtoName(Type type)
 		{
-			return null;
+			TypeMapping mapping;
+			return _typeMappings.TryGetValue(type, out mapping) ? mapping.TargetName : null;
 		}
 
 		/// <summary>
@@ -46,7 +87,19 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string ToString()
 		{
-			return null;
+			StringBuilder code = new StringBuilder();
+			foreach (KeyValuePair<Type, TypeMapping> item in _typeMappings)
+			{
+				code.AppendLine("/// <summary>");
+				code.AppendLine("/// " + item.Value.SourceName);
+				code.AppendLine("/// </summary>");
+				code.AppendLine("public class " + item.Value.TargetName);
+				code.AppendLine("{");
+				foreach (PropertyInfo property in GetProperties(item.Key))
+					code.AppendLine("\tpublic " + GetTypeName(property.PropertyType) + " " + property.Name + " { get; set; }");
+				code.AppendLine("}");
+			}
+			return code.ToString();
 		}
 
 		private class TypeMapping
@@ -60,11 +113,12 @@ namespace Util.Common
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return null;
+					return _sourceName;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
+					_sourceName = value;
 				}
 			}
 
@@ -73,11 +127,12 @@ namespace Util.Common
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return null;
+					return _targetName;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
+					_targetName = value;
 				}
 			}
 

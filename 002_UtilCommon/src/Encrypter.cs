@@ -225,6 +225,7 @@ namespace Util.Common
                 System.Security.Cryptography.DESCryptoServiceProvider DES = new System.Security.Cryptography.DESCryptoServiceProvider();
                 UTF8Encoding utf8 = new UTF8Encoding();
                 byte[] inputByteArray = System.Text.Encoding.Default.GetBytes(text);
+                if (sKey.Length > 8) sKey = sKey.Substring(0, 8);
                 DES.Key = ASCIIEncoding.ASCII.GetBytes(sKey);
                 DES.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
 
@@ -260,6 +261,7 @@ namespace Util.Common
                     int i = (Convert.ToInt32(text.Substring(x * 2, 2), 16));
                     inputByteArray[x] = (byte)i;
                 }
+                if (sKey.Length > 8) sKey = sKey.Substring(0, 8);
                 DES.Key = ASCIIEncoding.ASCII.GetBytes(sKey);
                 DES.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -476,6 +478,9 @@ namespace Util.Common
     #region Crypto异常
     public class CryptoHelpException : System.ApplicationException
     {
+        public CryptoHelpException(string message) : base(message)
+        {
+        }
     }
     #endregion
 }

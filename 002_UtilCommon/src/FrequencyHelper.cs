@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Configuration;
 using System.Runtime.CompilerServices;
@@ -30,7 +31,22 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsValid(string account = null, int milliseconds = 0)
 		{
-			return true;
+			long interval = milliseconds > 0 ? milliseconds * 10000L : _interval;
+			long now = DateTime.Now.Ticks;
+			bool valid = false;
+			_windows.AddOrUpdate(account ?? string.Empty, key =>
+			{
+				valid = true;
+				return new RateWindow { StartTicks = now, Hits = 1 };
+			}, (key, window) =>
+			{
+				valid = now - window.StartTicks >= interval;
+				if (valid)
+					return new RateWindow { StartTicks = now, Hits = 1 };
+				window.Hits++;
+				return window;
+			});
+			return valid;
 		}
 
 		private struct RateWindow
@@ -44,11 +60,12 @@ namespace Util.Common
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return 0L;
+					return _startTicks;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
+					_startTicks = value;
 				}
 			}
 
@@ -57,11 +74,12 @@ namespace Util.Common
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return 0L;
+					return _hits;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
+					_hits = value;
 				}
 			}
 		}

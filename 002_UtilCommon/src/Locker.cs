@@ -19,7 +19,10 @@ namespace Util.Common
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return true;
+				lock (_syncRoot)
+				{
+					return _isLocked;
+				}
 			}
 		}
 
@@ -30,7 +33,13 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Locked()
 		{
-			return true;
+			lock (_syncRoot)
+			{
+				if (_isLocked)
+					return false;
+				_isLocked = true;
+				return true;
+			}
 		}
 
 		/// <summary>
@@ -39,12 +48,18 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool UnLock()
 		{
-			return true;
+			lock (_syncRoot)
+			{
+				bool wasLocked = _isLocked;
+				_isLocked = false;
+				return wasLocked;
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Locker()
 		{
+			_syncRoot = new object();
 		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
+using System.Text;
 using System.Runtime.CompilerServices;
 using LogWriters;
 
@@ -38,8 +40,7 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal string ResolveName()
             {
-
-                return null;
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
             }
 
     }
@@ -63,8 +64,7 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return true;
+                return isWriteLog;
             }
         }
 
@@ -91,16 +91,33 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Write(string info, string title = null, string logpath = null, string encoding = null, bool newLine = true)
         {
+            if (!isWriteLog)
+                return;
+            DateTime now = DateTime.Now;
+            string path = Path.Combine(string.IsNullOrEmpty(logpath) ? defaultLogPath.Value : logpath, now.ToString("yyyy-MM-dd") + ".log");
+            string text = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + (string.IsNullOrEmpty(title) ? "" : " " + title) + Environment.NewLine + info + (newLine ? Environment.NewLine : "");
+            LogFileWriter writer;
+            lock (syncRoot)
+            {
+                if (!writers.TryGetValue(path, out writer))
+                {
+                    writer = new LogFileWriter();
+                    writers[path] = writer;
+                }
+            }
+            writer.WriteText(path, text, string.IsNullOrEmpty(encoding) ? Encoding.UTF8 : Encoding.GetEncoding(encoding));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteInfo(string info, string title = null, string logpath = null, string encoding = null)
         {
+            Write(info, title, logpath, encoding, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteLine(string info, string title = null, string logpath = null, string encoding = null)
         {
+            Write(info, title, logpath, encoding, true);
         }
 
 }

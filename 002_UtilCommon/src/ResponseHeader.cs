@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 
 namespace Util.Common
@@ -32,6 +36,83 @@ namespace Util.Common
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool isChunk;
 
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private List<KeyValuePair<string, string>> headers;
+
+        /// <summary>
+        /// 由响应头文本创建
+        /// </summary>
+        /// <param name="header">响应头文本（可含状态行）</param>
+        public ResponseHeader(string header)
+        {
+            headers = HeaderParser.HeaderDivide(header);
+            string firstLine = header.Split('\n')[0].Trim();
+            if (firstLine.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) && firstLine.Split(' ').Length > 1)
+                StrStatusCode = firstLine.Split(' ')[1];
+            Location = GetHeader("Location");
+            ContentType = GetHeader("Content-Type");
+            StrEncoding = GetBodyCharset();
+            IsGzip = GetContentEncoding().Trim().ToLower() == "gzip";
+            long length;
+            if (long.TryParse(GetHeader("Content-Length"), out length))
+                ContentLength = length;
+            IsChunk = (GetHeader("Transfer-Encoding") ?? "").ToLower().Contains("chunked");
+        }
+
+        private string GetHeader(string name)
+        {
+            string[] values = GetHeaderArray(name);
+            return values == null ? null : values[0];
+        }
+
+        /// <summary>
+        /// 获取指定响应头的所有值，没有时返回 null
+        /// </summary>
+        public string[] GetHeaderArray(string name)
+        {
+            List<string> values = new List<string>();
+            foreach (KeyValuePair<string, string> item in headers)
+                if (string.Equals(item.Key, name, StringComparison.OrdinalIgnoreCase))
+                    values.AddRange(string.Equals(name, "Set-Cookie", StringComparison.OrdinalIgnoreCase) ? Regex.Split(item.Value, @",(?=\s*[^;,=\s]+=)").Select(v => v.Trim()) : new[] { item.Value });
+            return values.Count == 0 ? null : values.ToArray();
+        }
+
+        /// <summary>
+        /// 解析 Set-Cookie 的名称和值，没有时返回 null
+        /// </summary>
+        public Dictionary<string, string> ParseCookie()
+        {
+            string[] cookies = GetHeaderArray("Set-Cookie");
+            if (cookies == null)
+                return null;
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            foreach (string cookie in cookies)
+            {
+                string pair = cookie.Split(';')[0];
+                int equals = pair.IndexOf('=');
+                if (equals > 0)
+                    result[pair.Substring(0, equals).Trim()] = pair.Substring(equals + 1).Trim();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 获取 Content-Type 中的字符集，没有时返回 null
+        /// </summary>
+        public string GetBodyCharset()
+        {
+            Match match = Regex.Match(GetHeader("Content-Type") ?? "", @"charset\s*=\s*""?([^;""\s]+)", RegexOptions.IgnoreCase);
+            return match.Success ? match.Groups[1].Value : null;
+        }
+
+        /// <summary>
+        /// 获取 Content-Encoding，没有时返回空字符串
+        /// </summary>
+        public string GetContentEncoding()
+        {
+            return GetHeader("Content-Encoding") ?? string.Empty;
+        }
+
         /// <summary>
         /// Setters are internal, so only this assembly fills a header and outside callers can only
         /// read it.
@@ -41,13 +122,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return null;
+                return statusCode;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                statusCode = value;
             }
         }
 
@@ -56,13 +137,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return null;
+                return location;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                location = value;
             }
         }
 
@@ -71,13 +152,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return true;
+                return isGzip;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                isGzip = value;
             }
         }
 
@@ -86,13 +167,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return null;
+                return contentType;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                contentType = value;
             }
         }
 
@@ -101,13 +182,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return null;
+                return strEncoding;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                strEncoding = value;
             }
         }
 
@@ -120,13 +201,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return 0L;
+                return contentLength;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                contentLength = value;
             }
         }
 
@@ -135,13 +216,13 @@ namespace Util.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-
-                return true;
+                return isChunk;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal set
             {
+                isChunk = value;
             }
         }
     }

@@ -331,7 +331,7 @@ namespace Util.Common
             DateTime dtOld = GetStandardDateTime(time);
             if (dtOld.AddDays(+7) > DateTime.Now)
             {
-                second = Math.Abs(DateDiff.DateDiffValue(dtOld) / 1);
+                second = Math.Abs(DateDiff.DateDiffValue(dtOld) / 1000);
             }
             return second;
         }
@@ -962,7 +962,7 @@ namespace Util.Common
         {
             try
             {
-                Assembly assembly = Assembly.Load(assemblyName);//动态加载程序集 
+                Assembly assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName));//动态加载程序集 
                 Type stype = assembly.GetType(className); //创建类的实例对象
                 object instance = Activator.CreateInstance(stype, true);
                 return instance;

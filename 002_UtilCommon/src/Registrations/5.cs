@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Registrations;
 
@@ -42,6 +44,11 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Register<InModel, OutModel>()
 		{
+			ConstructorInfo constructor = typeof(OutModel).GetConstructors().FirstOrDefault(c => c.GetParameters().Any(p => p.ParameterType.IsAssignableFrom(typeof(InModel))));
+			lock (_syncRoot)
+			{
+				_registrations[typeof(OutModel)] = new ServiceEntry { Descriptor = constructor == null ? null : new Descriptors.ConstructorDescriptor(constructor) };
+			}
 		}
 
 		/// <summary>
@@ -53,6 +60,15 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Register<OutModel>(Func<OutModel> func, bool isSingleton = false)
 		{
+			ServiceEntry entry = new ServiceEntry();
+			if (isSingleton)
+				entry.Factory = new Func<object>(() => entry.Instance ?? (entry.Instance = func()));
+			else
+				entry.Factory = new Func<object>(() => func());
+			lock (_syncRoot)
+			{
+				_registrations[typeof(OutModel)] = entry;
+			}
 		}
 
 		/// <summary>
@@ -61,7 +77,10 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsRegister<OutModel>()
 		{
-			return true;
+			lock (_syncRoot)
+			{
+				return _registrations.ContainsKey(typeof(OutModel));
+			}
 		}
 
 		/// <summary>
@@ -71,7 +90,38 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static OutModel Resolve<OutModel>(params object[] prameters)
 		{
-			return default(OutModel);
+			return (OutModel)Resolve(typeof(OutModel), prameters ?? new object[0]);
+		}
+
+		private static object Resolve(Type type, object[] prameters)
+		{
+			ServiceEntry entry;
+			lock (_syncRoot)
+			{
+				_registrations.TryGetValue(type, out entry);
+			}
+			if (entry != null && entry.Factory != null)
+				return ((Func<object>)entry.Factory)();
+			ConstructorInfo constructor = entry != null && entry.Descriptor != null ? entry.Descriptor.Constructor
+				: type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
+			if (constructor == null)
+				return Activator.CreateInstance(type);
+			ParameterInfo[] parameters = entry != null && entry.Descriptor != null ? entry.Descriptor.Parameters : constructor.GetParameters();
+			object[] args = new object[parameters.Length];
+			for (int i = 0; i < parameters.Length; i++)
+			{
+				Type parameterType = parameters[i].ParameterType;
+				args[i] = prameters.FirstOrDefault(p => parameterType.IsInstanceOfType(p));
+				if (args[i] != null)
+					continue;
+				bool registered;
+				lock (_syncRoot)
+				{
+					registered = _registrations.ContainsKey(parameterType);
+				}
+				args[i] = registered ? Resolve(parameterType, prameters) : Activator.CreateInstance(parameterType);
+			}
+			return constructor.Invoke(args);
 		}
 
 		/// <summary>
@@ -80,6 +130,10 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Remove<OutModel>()
 		{
+			lock (_syncRoot)
+			{
+				_registrations.Remove(typeof(OutModel));
+			}
 		}
 
 		/// <summary>
@@ -88,6 +142,10 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Clear()
 		{
+			lock (_syncRoot)
+			{
+				_registrations.Clear();
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
