@@ -1,4 +1,7 @@
+using System;
+using System.Net;
 using System.Net.Mail;
+using System.Text;
 using System.Net.Configuration;
 using System.Runtime.CompilerServices;
 
@@ -16,6 +19,25 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Send(string userName, string password, string smtpHost, string nickName, string strfrom, string strto, string title, string content, int port = 25, int priority = 0, bool enablessl = true, bool useCredt = false)
         {
+            using (MailMessage mail = new MailMessage())
+            {
+                mail.From = new MailAddress(strfrom, nickName, Encoding.UTF8);
+                foreach (string to in strto.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    mail.To.Add(to.Trim());
+                mail.Subject = title;
+                mail.SubjectEncoding = Encoding.UTF8;
+                mail.Body = content;
+                mail.BodyEncoding = Encoding.UTF8;
+                mail.IsBodyHtml = true;
+                mail.Priority = (MailPriority)priority;
+                using (SmtpClient client = new SmtpClient(smtpHost, port))
+                {
+                    client.EnableSsl = enablessl;
+                    if (useCredt)
+                        client.Credentials = new NetworkCredential(userName, password);
+                    client.Send(mail);
+                }
+            }
         }
     }
 }

@@ -26,7 +26,10 @@ namespace Util.Common
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				return 0;
+				lock (_syncRoot)
+				{
+					return _messageCount;
+				}
 			}
 		}
 
@@ -36,6 +39,10 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public MsmqBuilder(string path = null)
 		{
+			_path = path ?? @".\private$\msmqbuilder_" + Guid.NewGuid().ToString("N");
+			_syncRoot = new object();
+			_queue = MessageQueue.Exists(_path) ? new MessageQueue(_path) : MessageQueue.Create(_path);
+			_queue.Formatter = new BinaryMessageFormatter();
 		}
 
 		/// <summary>
@@ -44,11 +51,18 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Dispose()
 		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual void Dispose(bool disposing)
 		{
+			if (disposing && _queue != null)
+			{
+				_queue.Close();
+				_queue = null;
+			}
 		}
 
 		/// <summary>
@@ -58,7 +72,19 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool SendMessage(object message)
 		{
-			return true;
+			try
+			{
+				lock (_syncRoot)
+				{
+					_queue.Send(message);
+					_messageCount++;
+				}
+				return true;
+			}
+			catch (MessageQueueException)
+			{
+				return false;
+			}
 		}
 
 		/// <summary>
@@ -68,7 +94,21 @@ namespace Util.Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object ReceiveMessage()
 		{
-			return null;
+			try
+			{
+				Message message = _queue.Receive(TimeSpan.FromSeconds(1));
+				lock (_syncRoot)
+				{
+					_messageCount--;
+				}
+				return message.Body;
+			}
+			catch (MessageQueueException ex)
+			{
+				if (ex.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
+					return null;
+				throw;
+			}
 		}
 	}
 }

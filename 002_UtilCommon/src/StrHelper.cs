@@ -287,11 +287,10 @@ namespace Util.Common
                 return "";
             try
             {
-                // Both patterns are greedy. With several script (or style) blocks, everything from
-                // the first opening tag to the last closing tag is removed, text in between
-                // included.
-                string regex_script = "<script[\\s\\S]+</script *>";//定义script的正则表达式
-                string regex_style = "<style[\\s\\S]+</style>";//定义style的正则表达式
+                // Both patterns are lazy. Each script (or style) block is removed up to its own
+                // closing tag, so text between two blocks stays.
+                string regex_script = "<script[\\s\\S]+?</script *>";//定义script的正则表达式
+                string regex_style = "<style[\\s\\S]+?</style>";//定义style的正则表达式
                 string regex_img = "< *img[^>]*>";//定义img的正则表达式
                 string regex_html = "<[^>]+>"; //定义HTML标签的正则表达式
                 string regex_space = "\\s*|\t|\r|\n";//定义空格回车换行符

@@ -9,6 +9,8 @@ using System.Text;
 using System.Web;
 using System.Web.Caching;
 using System.Runtime.CompilerServices;
+using System.IO.Compression;
+using System.Net.Sockets;
 
 namespace Util.Common
 {
@@ -27,50 +29,125 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetContent(WebHelperException ex)
         {
-
-            return null;
+            return ex.Message;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ReadResponseText(WebResponse response, Encoding encoding, CookieContainer cookies = null)
         {
-
-            return null;
+            using (StreamReader reader = new StreamReader(GetResponseStream(response, cookies), encoding))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Stream GetResponseStream(WebResponse response, CookieContainer cookies = null)
         {
+            HttpWebResponse httpResponse = response as HttpWebResponse;
+            if (cookies != null && httpResponse != null)
+                cookies.Add(httpResponse.Cookies);
+            Stream stream = response.GetResponseStream();
+            switch ((response.Headers[HttpResponseHeader.ContentEncoding] ?? "").Trim().ToLower())
+            {
+                case "gzip":
+                    return new GZipStream(stream, CompressionMode.Decompress);
+                case "deflate":
+                    return new DeflateStream(stream, CompressionMode.Decompress);
+                default:
+                    return stream;
+            }
+        }
 
-            return null;
+        /// <summary>
+        /// 创建请求：经 ApplyRequestSettings 设置，有请求体时以 POST 发送
+        /// </summary>
+        private static HttpWebRequest CreateRequest(string url, byte[] body, WebRequestArgument argument, string contentType = null)
+        {
+            if (argument.CookieContainer == null)
+                argument.CookieContainer = new CookieContainer();
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = body == null ? "GET" : "POST";
+            argument.ApplyRequestSettings(ref request);
+            if (contentType != null)
+                request.ContentType = contentType;
+            if (body != null)
+                using (Stream stream = request.GetRequestStream())
+                    stream.Write(body, 0, body.Length);
+            return request;
+        }
+
+        /// <summary>
+        /// 获取响应，错误状态时抛出带响应内容的 WebHelperException
+        /// </summary>
+        private static WebResponse GetResponse(HttpWebRequest request, WebRequestArgument argument)
+        {
+            try
+            {
+                return request.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response == null)
+                    throw;
+                Encoding encoding = Encoding.GetEncoding(argument.ResponseEncoding);
+                using (ex.Response)
+                    throw new WebHelperException(ReadResponseText(ex.Response, encoding, argument.CookieContainer), encoding, ex);
+            }
+        }
+
+        private static string GetResponseText(string url, byte[] body, WebRequestArgument argument, string contentType = null)
+        {
+            HttpWebRequest request = CreateRequest(url, body, argument, contentType);
+            using (WebResponse response = GetResponse(request, argument))
+                return ReadResponseText(response, Encoding.GetEncoding(argument.ResponseEncoding), argument.CookieContainer);
+        }
+
+        private static Encoding GetRequestEncoding(WebRequestArgument argument)
+        {
+            return Encoding.GetEncoding(argument.RequestEncoding ?? Encoding.UTF8.WebName);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpGet(string url, WebRequestArgument argument = null)
         {
-
-            return null;
+            return GetResponseText(url, null, argument ?? new WebRequestArgument());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpPost(string url, string param, WebRequestArgument argument = null)
         {
-
-            return null;
+            argument = argument ?? new WebRequestArgument();
+            return GetResponseText(url, GetRequestEncoding(argument).GetBytes(param ?? ""), argument);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpPost(string url, Dictionary<string, string> param, WebRequestArgument argument = null)
         {
-
-            return null;
+            argument = argument ?? new WebRequestArgument();
+            Encoding encoding = GetRequestEncoding(argument);
+            List<string> pairs = new List<string>();
+            foreach (KeyValuePair<string, string> item in param)
+                pairs.Add(HttpUtility.UrlEncode(item.Key, encoding) + "=" + HttpUtility.UrlEncode(item.Value, encoding));
+            return HttpPost(url, string.Join("&", pairs), argument);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpPostFile(string url, string filepath, WebRequestArgument argument = null)
         {
-
-            return null;
+            argument = argument ?? new WebRequestArgument();
+            string boundary = "----" + DateTime.Now.Ticks.ToString("x");
+            Encoding encoding = GetRequestEncoding(argument);
+            using (MemoryStream body = new MemoryStream())
+            {
+                byte[] head = encoding.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + Path.GetFileName(filepath) + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                byte[] file = File.ReadAllBytes(filepath);
+                byte[] tail = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
+                body.Write(head, 0, head.Length);
+                body.Write(file, 0, file.Length);
+                body.Write(tail, 0, tail.Length);
+                return GetResponseText(url, body.ToArray(), argument, "multipart/form-data; boundary=" + boundary);
+            }
         }
 
         /// <summary>
@@ -79,8 +156,7 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpPostBinary(string url, byte[] binData, WebRequestArgument argument = null)
         {
-
-            return null;
+            return GetResponseText(url, binData, argument ?? new WebRequestArgument());
         }
 
         /// <summary>
@@ -90,8 +166,21 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string HttpPostByTcpClient(string url, string val)
         {
-
-            return null;
+            Uri uri = new Uri(url);
+            byte[] body = Encoding.UTF8.GetBytes(val ?? "");
+            using (TcpClient client = new TcpClient(uri.Host, uri.Port))
+            using (NetworkStream stream = client.GetStream())
+            {
+                // HTTP/1.0：服务器不分块，发送完响应后关闭连接
+                byte[] head = Encoding.ASCII.GetBytes("POST " + uri.PathAndQuery + " HTTP/1.0\r\nHost: " + uri.Authority + "\r\nContent-Type: application/x-www-form-urlencoded; charset=utf-8\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                stream.Write(head, 0, head.Length);
+                stream.Write(body, 0, body.Length);
+                MemoryStream response = new MemoryStream();
+                stream.CopyTo(response);
+                string text = Encoding.UTF8.GetString(response.ToArray());
+                int split = text.IndexOf("\r\n\r\n");
+                return split < 0 ? text : text.Substring(split + 4);
+            }
         }
 
         /// <summary>
@@ -101,13 +190,25 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static MemoryStream HttpStream(string url, string param = null, WebRequestArgument argument = null)
         {
-
-            return null;
+            argument = argument ?? new WebRequestArgument();
+            HttpWebRequest request = CreateRequest(url, param == null ? null : GetRequestEncoding(argument).GetBytes(param), argument);
+            using (WebResponse response = GetResponse(request, argument))
+            {
+                MemoryStream stream = new MemoryStream();
+                GetResponseStream(response, argument.CookieContainer).CopyTo(stream);
+                stream.Position = 0;
+                return stream;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DownloadFile(string url, string savePath, WebRequestArgument argument = null)
         {
+            argument = argument ?? new WebRequestArgument();
+            HttpWebRequest request = CreateRequest(url, null, argument);
+            using (WebResponse response = GetResponse(request, argument))
+            using (FileStream file = new FileStream(savePath, FileMode.Create, FileAccess.Write))
+                GetResponseStream(response, argument.CookieContainer).CopyTo(file);
         }
 
         /// <summary>
@@ -117,13 +218,19 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] DownloadFile(string url, WebRequestArgument argument = null)
         {
-
-            return null;
+            using (MemoryStream stream = HttpStream(url, null, argument))
+                return stream.ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ResponseFile(string filepath, string filename, string filetype, HttpContext context = null)
         {
+            context = context ?? HttpContext.Current;
+            context.Response.Clear();
+            context.Response.ContentType = filetype;
+            context.Response.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlEncode(filename));
+            context.Response.BinaryWrite(File.ReadAllBytes(filepath));
+            context.Response.Flush();
         }
 
         /// <summary>
@@ -145,36 +252,58 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<Cookie> GetAllCookies(CookieContainer cc)
         {
-
-            return null;
+            return new WebRequestArgument { CookieContainer = cc }.GetAllCookieList();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool SetWebBrowserProxy(string strProxy = null)
         {
-
-            return true;
+            // INTERNET_OPTION_PROXY 38，INTERNET_OPTION_SETTINGS_CHANGED 39，INTERNET_OPTION_REFRESH 37；
+            // INTERNET_OPEN_TYPE_DIRECT 1，INTERNET_OPEN_TYPE_PROXY 3
+            ProxyInfo info = new ProxyInfo();
+            info.accessType = strProxy == null ? 1 : 3;
+            info.proxyServer = Marshal.StringToHGlobalAnsi(strProxy ?? "");
+            info.proxyBypass = Marshal.StringToHGlobalAnsi("local");
+            int size = Marshal.SizeOf(info);
+            IntPtr buffer = Marshal.AllocCoTaskMem(size);
+            try
+            {
+                Marshal.StructureToPtr(info, buffer, false);
+                return InternetSetOption(IntPtr.Zero, 38, buffer, size)
+                    && InternetSetOption(IntPtr.Zero, 39, IntPtr.Zero, 0)
+                    && InternetSetOption(IntPtr.Zero, 37, IntPtr.Zero, 0);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(buffer);
+                Marshal.FreeHGlobal(info.proxyServer);
+                Marshal.FreeHGlobal(info.proxyBypass);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetRealIP(HttpContext context = null)
         {
-
-            return null;
+            HttpRequest request = (context ?? HttpContext.Current).Request;
+            string forwarded = request.Headers["X-Forwarded-For"];
+            if (!string.IsNullOrEmpty(forwarded))
+                return forwarded.Split(',')[0].Trim();
+            return request.UserHostAddress;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetViaIP(HttpContext context = null)
         {
-
-            return null;
+            HttpRequest request = (context ?? HttpContext.Current).Request;
+            string via = request.Headers["Via"];
+            return string.IsNullOrEmpty(via) ? request.UserHostAddress : via;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetAppPath(HttpContext context = null)
         {
-
-            return null;
+            HttpRequest request = (context ?? HttpContext.Current).Request;
+            return request.Url.GetLeftPart(UriPartial.Authority) + (request.ApplicationPath ?? "/").TrimEnd('/') + "/";
         }
 
         #region Cookie相关
@@ -185,41 +314,72 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCookie(string strName, Dictionary<string, string> dicKeyValues, int expires, HttpContext context = null)
         {
+            HttpCookie cookie = new HttpCookie(strName);
+            foreach (KeyValuePair<string, string> item in dicKeyValues)
+                cookie.Values[item.Key] = item.Value;
+            WriteCookie(cookie, expires, context);
+        }
+
+        /// <summary>
+        /// 将Cookie写入响应，expires 大于 0 时在该天数后过期
+        /// </summary>
+        private static void WriteCookie(HttpCookie cookie, int expires, HttpContext context)
+        {
+            if (expires > 0)
+                cookie.Expires = DateTime.Now.AddDays(expires);
+            (context ?? HttpContext.Current).Response.Cookies.Set(cookie);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCookie(string strName, string strKey, string strValue, int expires, HttpContext context = null)
         {
+            SetCookie(strName, new Dictionary<string, string> { { strKey, strValue } }, expires, context);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCookie(string strName, string strValue)
         {
+            SetCookie(strName, strValue, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCookie(string strName, string strValue, int expires)
         {
+            WriteCookie(new HttpCookie(strName, strValue), expires, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCookie(string strName, string strKey, string strValue)
         {
+            SetCookie(strName, strKey, strValue, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DelCookie(string strName, Dictionary<string, string> dicKeyValues, HttpContext context = null)
         {
+            context = context ?? HttpContext.Current;
+            HttpCookie cookie = context.Request.Cookies[strName];
+            if (cookie == null)
+                return;
+            HttpCookie updated = new HttpCookie(strName);
+            updated.Values.Add(cookie.Values);
+            foreach (string key in dicKeyValues.Keys)
+                updated.Values.Remove(key);
+            context.Response.Cookies.Set(updated);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DelCookie(string strName, string strKey, HttpContext context = null)
         {
+            DelCookie(strName, new Dictionary<string, string> { { strKey, null } }, context);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DelCookie(string strName)
         {
+            HttpCookie cookie = new HttpCookie(strName);
+            cookie.Expires = DateTime.Now.AddDays(-1);
+            HttpContext.Current.Response.Cookies.Set(cookie);
         }
 
         /// <summary>
@@ -229,15 +389,15 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetCookie(string strName, HttpContext context = null)
         {
-
-            return null;
+            HttpCookie cookie = (context ?? HttpContext.Current).Request.Cookies[strName];
+            return cookie == null ? null : cookie.Value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetCookie(string strName, string strKey, HttpContext context = null)
         {
-
-            return null;
+            HttpCookie cookie = (context ?? HttpContext.Current).Request.Cookies[strName];
+            return cookie == null ? null : cookie.Values[strKey];
         }
         #endregion
 
@@ -250,84 +410,97 @@ namespace Util.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetCacheCount(Cache objCache = null)
         {
-
-            return 0;
+            return (objCache ?? HttpRuntime.Cache).Count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetCacheCount(HttpContext context)
         {
-
-            return 0;
+            return GetCacheCount((context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static object GetCache(string key, Cache objCache = null)
         {
-
-            return null;
+            return (objCache ?? HttpRuntime.Cache)[key];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static object GetCache(string key, HttpContext context)
         {
-
-            return null;
+            return GetCache(key, (context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InsertCache(string key, object obj, Cache objCache = null)
         {
+            (objCache ?? HttpRuntime.Cache).Insert(key, obj);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InsertCache(string key, object obj, HttpContext context)
         {
+            InsertCache(key, obj, (context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InsertCache(string key, object obj, int seconds, Cache objCache = null)
         {
+            (objCache ?? HttpRuntime.Cache).Insert(key, obj, null, DateTime.Now.AddSeconds(seconds), Cache.NoSlidingExpiration);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InsertCache(string key, object obj, int seconds, HttpContext context)
         {
+            InsertCache(key, obj, seconds, (context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ClearCache(Cache objCache = null)
         {
+            RemoveLikeCache("", objCache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ClearCache(HttpContext context)
         {
+            ClearCache((context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RemoveCache(string key, Cache objCache = null)
         {
+            (objCache ?? HttpRuntime.Cache).Remove(key);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RemoveCache(string key, HttpContext context)
         {
+            RemoveCache(key, (context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RemoveLikeCache(string likeKey, Cache objCache = null)
         {
+            objCache = objCache ?? HttpRuntime.Cache;
+            List<string> keys = new List<string>();
+            ForEachCache((key, value) => { if (key.Contains(likeKey)) keys.Add(key); }, objCache);
+            foreach (string key in keys)
+                objCache.Remove(key);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RemoveLikeCache(string likeKey, HttpContext context)
         {
+            RemoveLikeCache(likeKey, (context ?? HttpContext.Current).Cache);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ForEachCache(Action<string, object> each, Cache objCache = null)
         {
+            System.Collections.IDictionaryEnumerator entries = (objCache ?? HttpRuntime.Cache).GetEnumerator();
+            while (entries.MoveNext())
+                each((string)entries.Key, entries.Value);
         }
         
         #endregion

@@ -117,9 +117,9 @@ namespace Util.Common
             // The defaults are written back onto this object, so they stay set for any later use
             // of the same argument.
             if (this.ResponseEncoding == null)
-                this.ResponseEncoding = Encoding.UTF8.ToString();
+                this.ResponseEncoding = Encoding.UTF8.WebName;
             if (this.RequestEncoding == null)
-                this.RequestEncoding = Encoding.UTF8.ToString();
+                this.RequestEncoding = Encoding.UTF8.WebName;
             // 600000 ms = 10 minutes.
             if (this.Timeout == 0)
                 this.Timeout = 600000;
@@ -163,6 +163,9 @@ namespace Util.Common
         /// <param name="request">请求对象引用</param>
         internal void ApplyRequestSettings(ref HttpWebRequest request)
         {
+            // Runs first, so the defaults it writes onto this object are copied onto the request
+            // below, and adds the extra header lines to the request's collection.
+            SetHeaders(request.Headers);
             if (CookieContainer != null)
                 request.CookieContainer = this.CookieContainer;
             if (string.IsNullOrEmpty(this.ProxyIP) == false)
@@ -189,10 +192,6 @@ namespace Util.Common
                 request.KeepAlive = this.KeepAlive.Value;
             if (this.AllowAutoRedirect.HasValue)
                 request.AllowAutoRedirect = this.AllowAutoRedirect.Value;
-            
-            // Runs after the properties above have been copied, and adds the extra header lines to
-            // the request's collection.
-            SetHeaders(request.Headers);
         }
         
         /// <summary>
@@ -283,5 +282,16 @@ namespace Util.Common
         /// 源文本编码
         /// </summary>
         public Encoding SourceEncoding { get; set; }
+
+        /// <summary>
+        /// 创建Web请求异常
+        /// </summary>
+        /// <param name="content">响应内容</param>
+        /// <param name="sourceEncoding">读取响应内容所用的编码</param>
+        /// <param name="innerException">原始异常</param>
+        public WebHelperException(string content, Encoding sourceEncoding, Exception innerException) : base(content, innerException)
+        {
+            SourceEncoding = sourceEncoding;
+        }
     }
 }

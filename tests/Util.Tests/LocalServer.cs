@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Util.Tests
+{
+    /// <summary>
+    /// An HTTP server on 127.0.0.1 that answers each request with the handler the test gives.
+    /// </summary>
+    internal sealed class LocalServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+
+        public readonly string Url;
+
+        public LocalServer(Action<HttpListenerContext> handle)
+        {
+            Url = "http://127.0.0.1:" + FreePort() + "/";
+            _listener.Prefixes.Add(Url);
+            _listener.Start();
+            new Thread(() =>
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = _listener.GetContext(); } catch { return; }
+                    try { handle(context); } catch (Exception ex) { Write(context, ex.ToString(), status: 599); }
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public static void Write(HttpListenerContext context, string text, string contentType = "text/html; charset=utf-8", Encoding encoding = null, int status = 200)
+        {
+            Write(context, (encoding ?? Encoding.UTF8).GetBytes(text), contentType, status);
+        }
+
+        public static void Write(HttpListenerContext context, byte[] body, string contentType, int status = 200)
+        {
+            context.Response.StatusCode = status;
+            context.Response.ContentType = contentType;
+            context.Response.ContentLength64 = body.Length;
+            context.Response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        public static byte[] ReadBody(HttpListenerContext context)
+        {
+            MemoryStream body = new MemoryStream();
+            context.Request.InputStream.CopyTo(body);
+            return body.ToArray();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The checkout's root, where Util.sln stands.</summary>
+        public static string RepoRoot()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Util.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+    }
+}
