@@ -39,6 +39,9 @@ namespace Util.Common
             {
                 source[i] = ~unchecked((int)Convert.ToInt64(str.Substring(i * 3, 3)));
             }
+            // Two 3-digit pieces can be equal; a repeated value would keep the loop below from ever
+            // filling the list, so each value is kept once.
+            source = source.Distinct().ToArray();
             maxNumber = source.Length;
             Random random2 = new Random(((int)DateTime.Now.Ticks) + 2);
             List<int> list = new List<int>();

@@ -1,9 +1,12 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Xunit;
 
 namespace Util.Tests
 {
@@ -74,6 +77,15 @@ namespace Util.Tests
         public void Dispose()
         {
             _listener.Close();
+        }
+
+        /// <summary>Compiles C# source into an assembly at path (a .dll, or an .exe with a Main).</summary>
+        public static string Compile(string source, string path, params string[] references)
+        {
+            CompilerParameters parameters = new CompilerParameters(references.Concat(new[] { "System.dll", "System.Core.dll" }).ToArray(), path) { GenerateExecutable = path.EndsWith(".exe") };
+            CompilerResults results = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(parameters, source);
+            Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<CompilerError>()));
+            return path;
         }
     }
 }
