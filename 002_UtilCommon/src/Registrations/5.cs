@@ -111,15 +111,8 @@ namespace Util.Common
 			for (int i = 0; i < parameters.Length; i++)
 			{
 				Type parameterType = parameters[i].ParameterType;
-				args[i] = prameters.FirstOrDefault(p => parameterType.IsInstanceOfType(p));
-				if (args[i] != null)
-					continue;
-				bool registered;
-				lock (_syncRoot)
-				{
-					registered = _registrations.ContainsKey(parameterType);
-				}
-				args[i] = registered ? Resolve(parameterType, prameters) : Activator.CreateInstance(parameterType);
+				// 指定的参数优先，其次是已注册的类型，否则新建参数类型的实例（同样解析其构造函数）
+				args[i] = prameters.FirstOrDefault(p => parameterType.IsInstanceOfType(p)) ?? Resolve(parameterType, prameters);
 			}
 			return constructor.Invoke(args);
 		}
