@@ -73,7 +73,7 @@ namespace Util.Common
             List<string> values = new List<string>();
             foreach (KeyValuePair<string, string> item in headers)
                 if (string.Equals(item.Key, name, StringComparison.OrdinalIgnoreCase))
-                    values.AddRange(string.Equals(name, "Set-Cookie", StringComparison.OrdinalIgnoreCase) ? Regex.Split(item.Value, @",(?=\s*[^;,=\s]+=)").Select(v => v.Trim()) : new[] { item.Value });
+                    values.Add(item.Value);
             return values.Count == 0 ? null : values.ToArray();
         }
 
@@ -86,7 +86,8 @@ namespace Util.Common
             if (cookies == null)
                 return null;
             Dictionary<string, string> result = new Dictionary<string, string>();
-            foreach (string cookie in cookies)
+            // 多个 Set-Cookie 可能合在一行，以逗号分隔（Expires 日期中的逗号后不是 名称=）
+            foreach (string cookie in cookies.SelectMany(c => Regex.Split(c, @",(?=\s*[^;,=\s]+=)")))
             {
                 string pair = cookie.Split(';')[0];
                 int equals = pair.IndexOf('=');

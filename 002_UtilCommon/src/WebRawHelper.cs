@@ -181,11 +181,11 @@ namespace Util.Common
                 hwr.Method = "GET";
             }
             HttpWebResponse hws;
-            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) return GoRequest(new Uri(hws.GetResponseHeader("location"))); }
+            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) { hws.Close(); return GoRequest(new Uri(hws.GetResponseHeader("location"))); } }
             catch (WebException ex) { errorText.Clear().Append(ex.Message); return null; }
             Cookies = AnalyseCookies(hws.Headers, Cookies0: Cookies);
             ResponseHeaders = ReconstructResponseHeader(hws);
-            return PackStream(hws.GetResponseStream());
+            using (hws) return PackStream(hws.GetResponseStream());
         }
         /// <summary>
         /// 打包结果字节流
