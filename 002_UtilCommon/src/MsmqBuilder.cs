@@ -105,7 +105,8 @@ namespace Util.Common
 			}
 			catch (MessageQueueException ex)
 			{
-				if (ex.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
+				// 等待超时：MSMQ 报 IOTimeout，Mono 的 RabbitMQ 提供程序报 Generic（No Message Available）
+				if (ex.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout || ex.MessageQueueErrorCode == MessageQueueErrorCode.Generic)
 					return null;
 				throw;
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Net;
@@ -78,6 +79,19 @@ namespace Util.Tests
         {
             _listener.Close();
         }
+
+        /// <summary>Starts a program with its output read into Output, and waits until it listens on port when one is given.</summary>
+        public static Process Start(string file, string arguments, int port = 0)
+        {
+            Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            process.OutputDataReceived += (sender, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            for (int i = 0; port > 0 && i < 100; i++, Thread.Sleep(100))
+                try { new TcpClient("127.0.0.1", port).Close(); break; } catch (SocketException) { }
+            return process;
+        }
+
+        public static readonly StringBuilder Output = new StringBuilder();
 
         /// <summary>Compiles C# source into an assembly at path (a .dll, or an .exe with a Main).</summary>
         public static string Compile(string source, string path, params string[] references)
