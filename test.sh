@@ -18,6 +18,7 @@ su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\""
 
 # RabbitMQ: the broker behind Mono's System.Messaging
 rabbitmqctl status >/dev/null 2>&1 || rabbitmq-server -detached
+for i in $(seq 60); do rabbitmqctl await_startup >/dev/null 2>&1 && break; sleep 1; done
 rabbitmqctl await_startup >/dev/null
 
 dotnet test Util.sln
