@@ -17,7 +17,6 @@ CARRIERS = {
     "中国电信": "133 149 153 173 174 177 180 181 189 190 191 193 199",
 }
 MOBILE = re.compile(r"^1[3-9]\d{9}$")
-received = []
 
 
 def carrier(number):
@@ -28,7 +27,7 @@ def carrier(number):
 
 
 def send_sms(query):
-    """Error codes: 0 accepted; -1 a field missing; -2 a phone that is not an 11-digit mobile; -3 a bad sendtime."""
+    """Records an accepted message on standard output. Error codes: 0 accepted; -1 a field missing; -2 a phone that is not an 11-digit mobile; -3 a bad sendtime."""
     fields = {k: query.get(k, [""])[0] for k in ("cdkey", "password", "phone", "message", "sendtime", "addserial")}
     if not all(fields[k] for k in ("cdkey", "password", "phone", "message")):
         error = -1
@@ -38,7 +37,6 @@ def send_sms(query):
         error = -3
     else:
         error = 0
-        received.append(fields)
         print("sms to %s at %s: %s" % (fields["phone"], fields["sendtime"] or "now", fields["message"]), flush=True)
     return ('<?xml version="1.0" encoding="UTF-8"?><response><error>%d</error><message></message></response>' % error).encode("utf-8"), "text/xml; charset=UTF-8"
 
