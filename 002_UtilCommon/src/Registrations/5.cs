@@ -102,19 +102,20 @@ namespace Util.Common
 			}
 			if (entry != null && entry.Factory != null)
 				return ((Func<object>)entry.Factory)();
-			ConstructorInfo constructor = entry != null && entry.Descriptor != null ? entry.Descriptor.Constructor
-				: type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
-			if (constructor == null)
+			// 未注册构造函数的类型取参数最多的公共构造函数
+			Descriptors.ConstructorDescriptor descriptor = entry != null ? entry.Descriptor : null;
+			ConstructorInfo greediest = descriptor == null ? type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault() : null;
+			if (descriptor == null && greediest == null)
 				return Activator.CreateInstance(type);
-			ParameterInfo[] parameters = entry != null && entry.Descriptor != null ? entry.Descriptor.Parameters : constructor.GetParameters();
-			object[] args = new object[parameters.Length];
-			for (int i = 0; i < parameters.Length; i++)
+			descriptor = descriptor ?? new Descriptors.ConstructorDescriptor(greediest);
+			object[] args = new object[descriptor.Parameters.Length];
+			for (int i = 0; i < args.Length; i++)
 			{
-				Type parameterType = parameters[i].ParameterType;
+				Type parameterType = descriptor.Parameters[i].ParameterType;
 				// 指定的参数优先，其次是已注册的类型，否则新建参数类型的实例（同样解析其构造函数）
 				args[i] = prameters.FirstOrDefault(p => parameterType.IsInstanceOfType(p)) ?? Resolve(parameterType, prameters);
 			}
-			return constructor.Invoke(args);
+			return descriptor.Constructor.Invoke(args);
 		}
 
 		/// <summary>
