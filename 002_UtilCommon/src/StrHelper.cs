@@ -204,7 +204,7 @@ namespace Util.Common
             // both quoting styles. Later rows write double quotes back in as markers.
             Html = Html.Replace("\"", "'");
             string[][] s = new string[][] { new string[] { @"<style type='text/css'>(.|\n|\r)*?</style>", "" }, new string[] { @"<link rel='stylesheet'(.|\n|\r)*?\"">", "" }, new string[] { @"<link rel='stylesheet'(.|\n|\r)*?/>", "" }, new string[] { @": ", ":" }, new string[] { @";", "' +\r\n'" }, new string[] { @"{", "= '" }, new string[] { @"}", "'\r\n\r\n" }, new string[] { @" style='(.*?)'", " class=\"+style_$1+\"" }, new string[] { @" style=\'(.*?)\'", " class=\"+style_$1+\"" }, new string[] {
-    @"<(h\d|span|em|u|p|ol|ul|li|table|tbody|th|tr|td)",
+    @"<(h\d|span|em|u|p|ol|ul|li|table|tbody|th|tr|td)\b",
     "<$1 class=\"+style_$1+\""
 }, new string[] { @";'", "'" }, new string[] { @"lttd", "lt'" }, new string[] { @"/style", " + @'" }, new string[] { @"(<img(.*?)src=\')", "$1'+__img+__base64join+'" }, new string[] { @"(<img(.*?)src=\"")", "$1\"+__img+__base64join+\"" }, new string[] { @"(<img((?!src).)*)>", "$1 />" }, new string[] { @"[<]([^<>]+?) class"" *[+]"" *style_\[", @">' class=""+style_[" }, new string[] { @"""?[+]""?style_([A-Za-z0-9]+)""?[+]""?[ ]*?(<([^<>]+?)?)>", "style_$2=\"$1\">"},
         new string[] { @"""?[+]""?[ ]*?(<([^<>]+?)?)>", "$1>" }, new string[] { @"[<]([^<>]+?) style_([A-Za-z0-9]+)=""([^<>]+?)""([^<>]+?) class=""([^<>]+?) style_([A-Za-z0-9]+)=""([^<>]+?)""([^<>]+?)>(((?!<[/]).)*?)</\1>", "<$1 class='$5,$7'$4$9>$10</$1>" }, new string[] { @"], class=""", ", " }, new string[] { @"""([^<>]*?)>([^<>]*?)<(((?!script).)+?) class=""([^""]+?),""", "\"$1 class='$2$7'>\r\n<$3$8" }, new string[] { @"""\+style_([A-Za-z0-9]+)\+""([A-Za-z0-9]+)=""", @"style_$1" }, new string[] { @"=""""", "" } };
@@ -229,12 +229,12 @@ namespace Util.Common
             // Runs before the whitespace rules below collapse spaces. A text node with a single
             // run of spaces between two words keeps its gap as &nbsp;. Example: ">a  b<" becomes
             // ">a&nbsp;b<".
-            Html = Regex.Replace(Html, @">(\S*)[ ]+(\S*)<", ">$1&nbsp;$2<");
+            Html = Regex.Replace(Html, @">([^\s<>]*)[ ]+([^\s<>]*)<", ">$1&nbsp;$2<");
             // Each row is pattern, replacement and a description. The loop reads only the first
             // two columns. The rows run in order, and some depend on earlier ones: CR, LF and tabs
             // are removed before runs of spaces collapse, and the empty-script rule says it must
             // follow the third row.
-            string[,] s = new string[,] { { @";\s*(""?)>", "$1>", "style标头处理" }, { @"\s*(""?)>", "$1>", "style标头处理" }, { @"\s*""> +"">\s*", @""">", "style标头处理" }, { @"\r", "", "回车符,换行符" }, { @"\n", "", "回车符,换行符" }, { @"\t", "", "制表符" }, { @"[ ]{2,}", " ", "空格" }, { @">\s+<", "><", "两个HTML标记间的空格" }, { @">(\S+)\s+<", ">$1<", "两个HTML标记间的空格" }, { @"(<(?!(script|style))[^/]+?) +?([^/]+?>)", "$1 $3", "HTML标记只保留一个空格" }, { @"\s+(?=(""))(?=([^<]+?/>))", " $3", "HTML标记只保留一个空格" }, { @"(<[^/]+?(\s+(?=(""))[^ ]*?(\2)))+?[ =/]*?(>)", "$1$5", "HTML标记内属性间空格" }, { @"(?<=<script[^>]*)>[^<]*<", "><", "去除空的javascript脚本(<script></script>) 必需放在第三条语句之后" }, { @"(?<=<style[^>]*)>[^<]*<", "><", "去除空的样式脚本(<style></style>)" }, { @"<script[^>]*/script>", "", "javascript脚本" }, { @"<style[^>]*/style>", "", "样式脚本" }, { @"<!--[\s\S]*?-->", "", "注释" } };
+            string[,] s = new string[,] { { @";\s*(""?)>", "$1>", "style标头处理" }, { @"\s*(""?)>", "$1>", "style标头处理" }, { @"\s*""> +"">\s*", @""">", "style标头处理" }, { @"\r", "", "回车符,换行符" }, { @"\n", "", "回车符,换行符" }, { @"\t", "", "制表符" }, { @"[ ]{2,}", " ", "空格" }, { @">\s+<", "><", "两个HTML标记间的空格" }, { @">(\S+)\s+<", ">$1<", "两个HTML标记间的空格" }, { @"(<(?!(script|style))[^/]+?) +?([^/]+?>)", "$1 $3", "HTML标记只保留一个空格" }, { @"\s+(?=(""))(?=([^<]+?/>))", " $3", "HTML标记只保留一个空格" }, { @"(<[^/]+?(\s+(?=(""))[^ ]*?(\2)))+?[ =/]*?(>)", "$1$5", "HTML标记内属性间空格" }, { @"(?<=<script[^>]*)>(\s|&nbsp;)*<", "><", "去除空的javascript脚本(<script></script>) 必需放在第三条语句之后" }, { @"(?<=<style[^>]*)>(\s|&nbsp;)*<", "><", "去除空的样式脚本(<style></style>)" }, { @"<script[^>]*/script>", "", "javascript脚本" }, { @"<style[^>]*/style>", "", "样式脚本" }, { @"<!--[\s\S]*?-->", "", "注释" } };
             for (int i = 0; i <= s.GetUpperBound(0); ++i) Html = Regex.Replace(Html, s[i, 0], s[i, 1], RegexOptions.IgnoreCase);
             // Drops a "_(...)" segment from src paths under /ueditor/, keeping the part before it
             // and the extension after it.
@@ -521,8 +521,7 @@ namespace Util.Common
             // exponents give defValue even where byte.TryParse alone would accept them.
             if (string.IsNullOrEmpty(strValue) == false && IsNumeric(strValue) == true)
             {
-                byte.TryParse(strValue, out value);
-                return value;
+                return byte.TryParse(strValue, out value) ? value : defValue;
             }
             return defValue;
         }
@@ -550,8 +549,7 @@ namespace Util.Common
             // Same screening as StrToByte: " 12" or "1,000" returns defValue.
             if (string.IsNullOrEmpty(strValue) == false && IsNumeric(strValue) == true)
             {
-                int.TryParse(strValue, out value);
-                return value;
+                return int.TryParse(strValue, out value) ? value : defValue;
             }
             return defValue;
         }
@@ -744,8 +742,7 @@ namespace Util.Common
             short value = defValue;
             if (string.IsNullOrEmpty(strValue) == false && IsNumeric(strValue) == true)
             {
-                short.TryParse(strValue, out value);
-                return value;
+                return short.TryParse(strValue, out value) ? value : defValue;
             }
             return defValue;
         }
@@ -760,8 +757,7 @@ namespace Util.Common
             long value = defValue;
             if (string.IsNullOrEmpty(strValue) == false && IsNumeric(strValue) == true)
             {
-                long.TryParse(strValue, out value);
-                return value;
+                return long.TryParse(strValue, out value) ? value : defValue;
             }
             return defValue;
         }
@@ -772,10 +768,10 @@ namespace Util.Common
         /// <param name="str">字符串</param>
         public static string StrToHtmlNewLines(string str)
         {
-            // Environment.NewLine is replaced first, then "\r\n", then the literal four characters
+            // "\r\n" is replaced first, then Environment.NewLine, then the literal four characters
             // "/r/n".
-            str = str.Replace(Environment.NewLine, "<br>");
             str = str.Replace("\r\n", "<br>");
+            str = str.Replace(Environment.NewLine, "<br>");
             str = str.Replace("/r/n", "<br>");
             string strNewLines = string.Empty;
 
@@ -848,7 +844,7 @@ namespace Util.Common
             {
                 for (int i = 0; i < source.Length/ 6; i++)
                 {
-                    outStr += "\\u" + source.Substring(i * 6 + 2, 6 - 2);
+                    outStr += (char)Convert.ToInt32(source.Substring(i * 6 + 2, 6 - 2), 16);
                 }
             }
             return outStr;
@@ -965,9 +961,9 @@ namespace Util.Common
         {
             if (string.IsNullOrEmpty(str))
                 return false;
-            // Matching is case-sensitive and finds these words anywhere in the text, inside longer
+            // Matching ignores case and finds these words anywhere in the text, inside longer
             // words too. Any single quote matches.
-            Regex r = new Regex(@"'|(<(script|style|iframe|frame)[^>]*)|select|update|drop|delete|create|modify|rename|truncate");
+            Regex r = new Regex(@"'|(<(script|style|iframe|frame)[^>]*)|select|update|drop|delete|create|modify|rename|truncate", RegexOptions.IgnoreCase);
             return r.IsMatch(str);
         }
 
@@ -1023,7 +1019,7 @@ namespace Util.Common
         /// <param name="email">字符串</param>
         public static bool IsEamil(string email)
         {
-            return Regex.IsMatch(email, @"^([a-zA-Z0-9_-])+@([a-zA-Z0-9_-])+(.[a-zA-Z0-9_-])+");
+            return Regex.IsMatch(email, @"^([a-zA-Z0-9_-])+@([a-zA-Z0-9_-])+(\.[a-zA-Z0-9_-]+)+$");
         }
 
         /// <summary>
@@ -1034,7 +1030,7 @@ namespace Util.Common
         {
             // Must start with 13, 15 or 18 followed by a digit, or with 147, and end with eight
             // digits. Example: "13812345678".
-            return Regex.IsMatch(mobile, @"^(((13[0-9]{1})|(15[0-9]{1})|(18[0-9]{1})|(147))+\d{8})$");
+            return Regex.IsMatch(mobile, @"^(((13[0-9]{1})|(15[0-9]{1})|(18[0-9]{1})|(147))\d{8})$");
         }
 
         /// <summary>
@@ -1043,7 +1039,7 @@ namespace Util.Common
         /// <param name="tel">字符串</param>
         public static bool IsTelephone(string tel)
         {
-            return Regex.IsMatch(tel, @"(\(\d{3,4}\)|\d{3,4}-|\s)?\d{7,14}");
+            return Regex.IsMatch(tel, @"^(\(\d{3,4}\)|\d{3,4}-|\s)?\d{7,14}$");
         }
 
         /// <summary>

@@ -46,7 +46,12 @@ namespace Util.Tests
             string css = StrHelper.GetCssHtml("<style type=\"text/css\">p{color:red}</style><p style=\"color:red\">x</p>");
             Assert.DoesNotContain("<style", css);
             Assert.Contains("style_p", css);
+            Assert.Contains("<ul class=\"+style_ul+\">", StrHelper.GetCssHtml("<ul><li>a</li></ul>"));
+            Assert.Equal("<pre>x</pre>", StrHelper.GetCssHtml("<pre>x</pre>"));
             Assert.Equal("<div><p>a&nbsp;b</p></div>", StrHelper.ZipHtml("<div>\r\n  <p>a  b</p>\r\n</div>"));
+            Assert.Equal("<b>x</b><i class=\"k\">y</i>", StrHelper.ZipHtml("<b>x</b><i class=\"k\">y</i>"));
+            Assert.Equal("<script>var a = 1;</script><style></style>", StrHelper.ZipHtml("<script>var a = 1;</script><style> </style>"));
+            Assert.Equal("x<br>y ", StrHelper.StrToHtmlNewLines("x\r\ny"));
         }
 
         [Fact]
@@ -89,6 +94,10 @@ namespace Util.Tests
             Assert.Equal(12, StrHelper.ObjToInt("12"));
             Assert.Equal(7, StrHelper.StrToInt(" 12", 7));
             Assert.Equal((byte)3, StrHelper.StrToByte("x", 3));
+            Assert.Equal((byte)7, StrHelper.ObjToByte("300", 7));
+            Assert.Equal(5, StrHelper.StrToInt("99999999999", 5));
+            Assert.Equal(4L, StrHelper.StrToLong("99999999999999999999", 4));
+            Assert.Equal((short)2, StrHelper.StrToShort("40000", 2));
             Assert.Equal(5L, StrHelper.StrToLong("5"));
             Assert.Equal((short)-2, StrHelper.StrToShort("-2"));
             Assert.Equal(1.5f, StrHelper.ObjToFloat("1.5"));
@@ -106,7 +115,7 @@ namespace Util.Tests
             Assert.Equal("12", StrHelper.SBCCaseToNumberic("１２a3"));
             Assert.Equal("0041", StrHelper.StrToUnicode("A"));
             Assert.Equal("4e2d6587", StrHelper.StrToUnicode("中文"));
-            Assert.Equal("\\u4e2d\\u6587", StrHelper.UniToString("\\u4e2d\\u6587"));
+            Assert.Equal("A中", StrHelper.UniToString("\\u0041\\u4e2d"));
         }
 
         [Fact]
@@ -121,12 +130,14 @@ namespace Util.Tests
             Assert.False(StrHelper.IsImgFileName("a.txt"));
             Assert.True(StrHelper.IsValidEmail("a.b@c.cn"));
             Assert.False(StrHelper.IsValidEmail("a@b"));
-            Assert.True(StrHelper.IsEamil("a@b.cn"));
+            Assert.True(StrHelper.IsEamil("a_b-c@mail.example.cn"));
+            Assert.False(StrHelper.IsEamil("abc@qqcom"));
             Assert.True(StrHelper.IsUrl("https://a.cn/x?y=1"));
             Assert.False(StrHelper.IsUrl("a.cn"));
             Assert.True(StrHelper.IsBase64String("data:image/png;base64,AAA"));
             Assert.True(StrHelper.IsUnSafeSql("1' or 1=1"));
             Assert.False(StrHelper.IsUnSafeSql("hello"));
+            Assert.True(StrHelper.IsUnSafeSql("DROP TABLE t"));
             Assert.True(StrHelper.IsUnSafeLink("<iframe src=x>"));
             Assert.True(StrHelper.IsNullOrEmpty(" NULL".Trim()));
             Assert.True(StrHelper.IsIP("192.168.001.1"));
@@ -134,7 +145,9 @@ namespace Util.Tests
             Assert.True(StrHelper.IsIPSect("10.0.1.*"));
             Assert.True(StrHelper.IsMobile("13812345678"));
             Assert.False(StrHelper.IsMobile("12812345678"));
+            Assert.False(StrHelper.IsMobile("13113112345678"));
             Assert.True(StrHelper.IsTelephone("(010)12345678"));
+            Assert.False(StrHelper.IsTelephone("x1234567y"));
             Assert.True(StrHelper.IsIDcard("11010519491231002X"));
             Assert.True(StrHelper.InIPArray("10.0.3.4", new[] { "192.168.1.1", "10.0.*.4" }));
             Assert.False(StrHelper.InIPArray("10.0.3.4", new[] { "10.0.3.5" }));
