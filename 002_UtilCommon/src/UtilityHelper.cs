@@ -454,8 +454,8 @@ namespace Util.Common
         /// </summary>
         public static DateTime ConvertUnixTime(long time)
         {
-            TimeSpan toNow = new TimeSpan(time);
-            DateTime dtResult = new DateTime().Add(toNow);
+            TimeSpan toNow = TimeSpan.FromMilliseconds(time);
+            DateTime dtResult = GetUnixTime().Add(toNow);
             return dtResult;
         }
 
@@ -536,20 +536,18 @@ namespace Util.Common
             years = 0; months = 0; days = 0;
             DateTime begintime = dt;
             DateTime nowtime = DateTime.Now;
+            while (begintime.AddYears(1) <= nowtime)
+            {
+                begintime = begintime.AddYears(1);
+                years += 1;
+            }
+            while (begintime.AddMonths(1) <= nowtime)
+            {
+                begintime=begintime.AddMonths(1);
+                months += 1;
+            }
             while (begintime.AddDays(1) <= nowtime)
             {
-                while (begintime.AddMonths(1) <= nowtime)
-                {
-                    while (begintime.AddYears(1) <= nowtime)
-                    {
-                        begintime = begintime.AddYears(1);
-                        years += 1;
-                    }
-
-                    begintime=begintime.AddMonths(1);
-                    months += 1;
-                }
-
                 begintime=begintime.AddDays(1);
                 days += 1;
             }
@@ -648,7 +646,7 @@ namespace Util.Common
                 size = (decimal)bytes / KB;
             }
 
-            string formated = size.ToString(".## ");
+            string formated = size.ToString("0.## ");
             string output = formated + type;
             return (output);
         }

@@ -165,16 +165,25 @@ namespace Plugin
             Assert.Equal(new DateTime(2011, 5, 13, 10, 51, 4), UtilityHelper.GetDateTime("Fri May 13 2011 10:51:04 GMT+0800"));
             Assert.Equal(86400000L, UtilityHelper.ConvertDateTime(new DateTime(1970, 1, 2)));
             Assert.Equal(new DateTime(1970, 1, 1), UtilityHelper.GetUnixTime());
-            Assert.Equal(new DateTime(1, 1, 1).AddTicks(100), UtilityHelper.ConvertUnixTime(100));
+            DateTime moment = new DateTime(2021, 3, 4, 5, 6, 7, 89);
+            Assert.Equal(moment, UtilityHelper.ConvertUnixTime(UtilityHelper.ConvertDateTime(moment)));
             Assert.Equal(new DateTime(1900, 7, 1, 13, 0, 2), UtilityHelper.GetDefaultTime());
             Assert.Equal(14, UtilityHelper.GetMonthsBySubtract(new DateTime(2020, 11, 5), new DateTime(2022, 1, 1)));
             Assert.Equal("2021-03-04", UtilityHelper.FormatDate(new DateTime(2021, 3, 4)));
-            Assert.Equal(Tuple.Create(1, 2, 3), UtilityHelper.GetTotalYearsMonthsDays(DateTime.Now.AddYears(-1).AddMonths(-2).AddDays(-3).AddMinutes(-1)));
+            // A year or two months stepped forward from a month end can leave a day or more over (a
+            // year back from 29 February gives (1, 0, 1)), so those two cases check years and months.
+            Assert.Equal(Tuple.Create(0, 0, 10), UtilityHelper.GetTotalYearsMonthsDays(DateTime.Now.AddDays(-10).AddMinutes(-1)));
+            Tuple<int, int, int> yearBack = UtilityHelper.GetTotalYearsMonthsDays(DateTime.Now.AddYears(-1).AddMinutes(-1));
+            Assert.Equal(Tuple.Create(1, 0), Tuple.Create(yearBack.Item1, yearBack.Item2));
+            Tuple<int, int, int> monthsBack = UtilityHelper.GetTotalYearsMonthsDays(DateTime.Now.AddMonths(-2).AddMinutes(-1));
+            Assert.Equal(Tuple.Create(0, 2), Tuple.Create(monthsBack.Item1, monthsBack.Item2));
             Assert.Equal(366, UtilityHelper.GetTotalDays(2024));
             Assert.Equal(28, UtilityHelper.GetTotalDays(2023, 2));
             Assert.Equal(30, UtilityHelper.GetTotalDays(2023, 4));
             Assert.Equal(25, UtilityHelper.GetPercent(1, 4));
             Assert.Equal("1.5 KB", UtilityHelper.FormatBytesStr(1536));
+            Assert.Equal("0.5 KB", UtilityHelper.FormatBytesStr(512));
+            Assert.Equal("0 KB", UtilityHelper.FormatBytesStr(1));
             Assert.Equal("0", UtilityHelper.FormatBytesStr(0));
             Assert.True(UtilityHelper.GetProcessMemorySize() > 0);
         }
