@@ -228,9 +228,10 @@ namespace Util.Common
             context = context ?? HttpContext.Current;
             context.Response.Clear();
             context.Response.ContentType = filetype;
-            context.Response.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlEncode(filename));
+            context.Response.AddHeader("Content-Disposition", "attachment; filename=" + Uri.EscapeDataString(filename));
             context.Response.BinaryWrite(File.ReadAllBytes(filepath));
             context.Response.Flush();
+            context.Response.End();
         }
 
         /// <summary>
@@ -260,10 +261,12 @@ namespace Util.Common
         {
             // INTERNET_OPTION_PROXY 38，INTERNET_OPTION_SETTINGS_CHANGED 39，INTERNET_OPTION_REFRESH 37；
             // INTERNET_OPEN_TYPE_DIRECT 1，INTERNET_OPEN_TYPE_PROXY 3
+            if (strProxy == "")
+                strProxy = null;
             ProxyInfo info = new ProxyInfo();
             info.accessType = strProxy == null ? 1 : 3;
             info.proxyServer = Marshal.StringToHGlobalAnsi(strProxy ?? "");
-            info.proxyBypass = Marshal.StringToHGlobalAnsi("local");
+            info.proxyBypass = Marshal.StringToHGlobalAnsi("<local>");
             int size = Marshal.SizeOf(info);
             IntPtr buffer = Marshal.AllocCoTaskMem(size);
             try
@@ -296,7 +299,7 @@ namespace Util.Common
         {
             HttpRequest request = (context ?? HttpContext.Current).Request;
             string via = request.Headers["Via"];
-            return string.IsNullOrEmpty(via) ? request.UserHostAddress : via;
+            return string.IsNullOrEmpty(via) ? null : request.UserHostAddress;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -182,8 +182,8 @@ namespace Util.Common
                 request.ContentType = this.ContentType;
             if (string.IsNullOrWhiteSpace(this.Referer) == false)
                 request.Referer = this.Referer;
-            // A zero or negative Timeout or ContentLength leaves the request's own value
-            // untouched.
+            // SetHeaders has already turned a zero Timeout into 600000. A negative Timeout, or a
+            // zero or negative ContentLength, leaves the request's own value untouched.
             if (this.Timeout > 0)
                 request.Timeout = this.Timeout;
             if (this.ContentLength > 0)

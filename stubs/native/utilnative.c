@@ -5,8 +5,9 @@
  *    registered first, on a thread of its own; when none returns true the process exits.
  *  - FindWindow / ShowWindow: X11 top-level windows found by title; shown by mapping, hidden by
  *    unmapping (DISPLAY names the server, such as Xvfb).
- *  - InternetSetOption: records the proxy setting it is given in the environment variable
- *    WININET_PROXY ("direct" or the proxy server), where a caller can read it back.
+ *  - InternetSetOption: records the proxy setting it is given in the environment variables
+ *    WININET_PROXY ("direct" or the proxy server) and WININET_PROXY_BYPASS, where a caller can
+ *    read it back.
  * Build: gcc -shared -fPIC -o libutilnative.so utilnative.c -lX11
  */
 #include <X11/Xlib.h>
@@ -144,6 +145,8 @@ int InternetSetOption(void *internet, int option, void *buffer, int length)
     case INTERNET_OPTION_PROXY: {
         const struct proxy_info *info = buffer;
         if (!info || length < (int)sizeof *info)
+            return 0;
+        if (setenv("WININET_PROXY_BYPASS", info->proxy_bypass ? info->proxy_bypass : "", 1) != 0)
             return 0;
         return setenv("WININET_PROXY", info->access_type == INTERNET_OPEN_TYPE_DIRECT ? "direct" : (info->proxy ? info->proxy : ""), 1) == 0;
     }

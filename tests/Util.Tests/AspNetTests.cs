@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -38,12 +39,12 @@ namespace Util.Tests
         {
             HttpContext proxied = new HttpContext(new Worker(TextWriter.Null, new[] { "X-Forwarded-For", "10.1.2.3, 10.9.9.9" }, new[] { "Via", "1.1 gateway" }));
             Assert.Equal("10.1.2.3", WebHelper.GetRealIP(proxied));
-            Assert.Equal("1.1 gateway", WebHelper.GetViaIP(proxied));
+            Assert.Equal("127.0.0.1", WebHelper.GetViaIP(proxied));
             StringWriter output = new StringWriter();
             Worker worker = new Worker(output);
             HttpContext.Current = new HttpContext(worker);
             Assert.Equal("127.0.0.1", WebHelper.GetRealIP());
-            Assert.Equal("127.0.0.1", WebHelper.GetViaIP());
+            Assert.Null(WebHelper.GetViaIP());
             Assert.Equal("http://127.0.0.1/app/", WebHelper.GetAppPath());
 
             Assert.Equal("v", WebHelper.GetCookie("c"));
@@ -62,11 +63,33 @@ namespace Util.Tests
 
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "report body");
-            WebHelper.ResponseFile(file, "报告.txt", "text/plain");
+            WebHelper.ResponseFile(file, "月报 2024.txt", "text/plain");
             Assert.Equal("report body", output.ToString());
             Assert.Equal("text/plain", HttpContext.Current.Response.ContentType);
-            Assert.Contains("Content-Disposition: attachment; filename=" + HttpUtility.UrlEncode("报告.txt"), worker.SentHeaders);
+            Assert.Contains("Content-Disposition: attachment; filename=%E6%9C%88%E6%8A%A5%202024.txt", worker.SentHeaders);
             HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void FileResponseEndsThePage()
+        {
+            string site = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(site, "bin"));
+            File.Copy(typeof(WebHelper).Assembly.Location, Path.Combine(site, "bin", "Util.Common.dll"));
+            File.WriteAllText(Path.Combine(site, "report.txt"), "report body");
+            File.WriteAllText(Path.Combine(site, "page.aspx"), "<%@ Page Language=\"C#\" %><% Util.Common.WebHelper.ResponseFile(Server.MapPath(\"report.txt\"), \"月报 2024.txt\", \"text/plain\"); %><html>page markup</html>");
+            string host = LocalServer.Compile(@"
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+public class PageHost : System.MarshalByRefObject
+{
+    static void Main(string[] args) { System.Console.Write(((PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), ""/"", args[0])).Run()); }
+    public string Run() { StringWriter output = new StringWriter(); HttpRuntime.ProcessRequest(new SimpleWorkerRequest(""page.aspx"", """", output)); return output.ToString(); }
+}", Path.Combine(site, "bin", "PageHost.exe"), "System.Web.dll");
+            Process process = Process.Start(new ProcessStartInfo("mono", "\"" + host + "\" \"" + site + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Equal("report body", process.StandardOutput.ReadToEnd());
+            process.WaitForExit();
         }
 
         [Fact]
