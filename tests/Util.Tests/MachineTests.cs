@@ -27,16 +27,18 @@ namespace Util.Tests
         [Fact]
         public void WindowIsHiddenAndShownAgain()
         {
-            string display = ":" + new Random().Next(100, 900);
+            string display = ":" + Enumerable.Range(100, 800).First(n => !File.Exists("/tmp/.X" + n + "-lock"));
             using (Process xvfb = LocalServer.Start("Xvfb", display + " -screen 0 640x480x24"))
             {
                 Environment.SetEnvironmentVariable("DISPLAY", display);
                 Process window = null;
                 try
                 {
-                    Thread.Sleep(1000);
+                    Func<string, string> windowInfo = name => Process.Start(new ProcessStartInfo("xwininfo", name) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }).StandardOutput.ReadToEnd();
+                    for (int i = 0; i < 100 && windowInfo("-root") == ""; i++)
+                        Thread.Sleep(100);
                     window = LocalServer.Start("xmessage", "-title UtilWindowTest hello");
-                    Func<string> mapState = () => Process.Start(new ProcessStartInfo("xwininfo", "-name UtilWindowTest") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }).StandardOutput.ReadToEnd();
+                    Func<string> mapState = () => windowInfo("-name UtilWindowTest");
                     for (int i = 0; i < 50 && !mapState().Contains("IsViewable"); i++)
                         Thread.Sleep(100);
                     MachineHelper.SetWindowVisibility(false, "UtilWindowTest");
@@ -47,7 +49,7 @@ namespace Util.Tests
                 }
                 finally
                 {
-                    if (window != null) window.Kill();
+                    if (window != null && !window.HasExited) window.Kill();
                     xvfb.Kill();
                 }
             }
@@ -80,7 +82,8 @@ class CtrlProgram
         {
             Assert.True(WebHelper.SetWebBrowserProxy("127.0.0.1:3128"));
             Assert.Equal("127.0.0.1:3128", Environment.GetEnvironmentVariable("WININET_PROXY"));
-            Assert.True(WebHelper.SetWebBrowserProxy());
+            Assert.Equal("<local>", Environment.GetEnvironmentVariable("WININET_PROXY_BYPASS"));
+            Assert.True(WebHelper.SetWebBrowserProxy(""));
             Assert.Equal("direct", Environment.GetEnvironmentVariable("WININET_PROXY"));
         }
     }
