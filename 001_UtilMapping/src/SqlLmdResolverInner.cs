@@ -124,7 +124,7 @@ namespace Util.Mapping
                     case "EndsWith": return column + " LIKE " + AddParameter("%" + value);
                 }
             }
-            if (call.Method.Name == "Contains" && GetColumn(call.Arguments.Last()) != null)
+            if (call.Method.Name == "Contains" && call.Method.DeclaringType != typeof(string) && GetColumn(call.Arguments.Last()) != null)
             {
                 IEnumerable values = (IEnumerable)GetValue(call.Object ?? call.Arguments[0]);
                 List<string> names = new List<string>();

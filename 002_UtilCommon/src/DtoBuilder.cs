@@ -31,7 +31,7 @@ namespace Util.Common
 			else if (type.IsGenericType)
 				foreach (Type argument in type.GetGenericArguments())
 					ResolveNested(argument, ownerType);
-			else if (type.IsClass && type != typeof(string) && type.Assembly != typeof(object).Assembly)
+			else if (type.IsClass && type != typeof(string) && type.Assembly == ownerType.Assembly)
 				ResolveType(type);
 		}
 
@@ -51,11 +51,19 @@ namespace Util.Common
 				ResolveNested(property.PropertyType, type);
 		}
 
+		/// <summary>
+		/// 获取类型的公共可读实例属性（不含索引器）
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static IEnumerable<PropertyInfo> GetProperties(Type type)
 		{
 			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0);
 		}
 
+		/// <summary>
+		/// 获取类型在Dto代码中的类型名
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetTypeName(Type type)
 		{
 			TypeMapping mapping;

@@ -94,7 +94,7 @@ namespace Util.Common
             if (!isWriteLog)
                 return;
             DateTime now = DateTime.Now;
-            string path = Path.Combine(string.IsNullOrEmpty(logpath) ? defaultLogPath.Value : logpath, now.ToString("yyyy-MM-dd") + ".log");
+            string path = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(logpath) ? defaultLogPath.Value : logpath, now.ToString("yyyy-MM-dd") + ".log"));
             string text = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + (string.IsNullOrEmpty(title) ? "" : " " + title) + Environment.NewLine + info + (newLine ? Environment.NewLine : "");
             LogFileWriter writer;
             lock (syncRoot)

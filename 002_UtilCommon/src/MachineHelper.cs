@@ -42,6 +42,7 @@ namespace Util.Common
         /// <summary>
         /// 读取第 index 个 WMI 实例的属性值，没有时返回空字符串
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetWmiValue(string className, string propertyName, int index)
         {
             int i = 0;

@@ -28,6 +28,7 @@ namespace Util.Common
         /// <summary>
         /// 接口地址：取 appSettings 中的设置，没有时用服务的公网地址
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetBaseUrl(string key, string defaultUrl)
         {
             return ConfigurationManager.AppSettings[key] ?? defaultUrl;

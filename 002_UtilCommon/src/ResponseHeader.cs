@@ -43,6 +43,7 @@ namespace Util.Common
         /// 由响应头文本创建
         /// </summary>
         /// <param name="header">响应头文本（可含状态行）</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public ResponseHeader(string header)
         {
             headers = HeaderParser.HeaderDivide(header);
@@ -59,6 +60,10 @@ namespace Util.Common
             IsChunk = (GetHeader("Transfer-Encoding") ?? "").ToLower().Contains("chunked");
         }
 
+        /// <summary>
+        /// 获取指定响应头的第一个值，没有时返回 null
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetHeader(string name)
         {
             string[] values = GetHeaderArray(name);
@@ -68,6 +73,7 @@ namespace Util.Common
         /// <summary>
         /// 获取指定响应头的所有值，没有时返回 null
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public string[] GetHeaderArray(string name)
         {
             List<string> values = new List<string>();
@@ -80,6 +86,7 @@ namespace Util.Common
         /// <summary>
         /// 解析 Set-Cookie 的名称和值，没有时返回 null
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Dictionary<string, string> ParseCookie()
         {
             string[] cookies = GetHeaderArray("Set-Cookie");
@@ -100,6 +107,7 @@ namespace Util.Common
         /// <summary>
         /// 获取 Content-Type 中的字符集，没有时返回 null
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetBodyCharset()
         {
             Match match = Regex.Match(GetHeader("Content-Type") ?? "", @"charset\s*=\s*""?([^;""\s]+)", RegexOptions.IgnoreCase);
@@ -109,6 +117,7 @@ namespace Util.Common
         /// <summary>
         /// 获取 Content-Encoding，没有时返回空字符串
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetContentEncoding()
         {
             return GetHeader("Content-Encoding") ?? string.Empty;

@@ -62,6 +62,7 @@ namespace Util.Common
         /// <summary>
         /// 创建请求：经 ApplyRequestSettings 设置，有请求体时以 POST 发送
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static HttpWebRequest CreateRequest(string url, byte[] body, WebRequestArgument argument, string contentType = null)
         {
             if (argument.CookieContainer == null)
@@ -80,6 +81,7 @@ namespace Util.Common
         /// <summary>
         /// 获取响应，错误状态时抛出带响应内容的 WebHelperException
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static WebResponse GetResponse(HttpWebRequest request, WebRequestArgument argument)
         {
             try
@@ -96,6 +98,10 @@ namespace Util.Common
             }
         }
 
+        /// <summary>
+        /// 发送请求并以响应编码读取响应文本
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetResponseText(string url, byte[] body, WebRequestArgument argument, string contentType = null)
         {
             HttpWebRequest request = CreateRequest(url, body, argument, contentType);
@@ -103,6 +109,10 @@ namespace Util.Common
                 return ReadResponseText(response, Encoding.GetEncoding(argument.ResponseEncoding), argument.CookieContainer);
         }
 
+        /// <summary>
+        /// 获取请求编码，未设置时为 UTF-8
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Encoding GetRequestEncoding(WebRequestArgument argument)
         {
             return Encoding.GetEncoding(argument.RequestEncoding ?? Encoding.UTF8.WebName);
@@ -326,6 +336,7 @@ namespace Util.Common
         /// <summary>
         /// 将Cookie写入响应，expires 大于 0 时在该天数后过期
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void WriteCookie(HttpCookie cookie, int expires, HttpContext context)
         {
             if (expires > 0)

@@ -20,6 +20,7 @@ namespace Util.Tests
     {
         public string Name { get; set; }
         public Order[] Orders { get; set; }
+        public Uri Link { get; set; }
     }
 
     public class Item
@@ -48,6 +49,7 @@ namespace Util.Tests
             Assert.Equal("ItemDto", builder.GetDtoName(typeof(Item)));
             Assert.Equal("Item1Dto", builder.GetDtoName(typeof(Other.Item)));
             Assert.Null(builder.GetDtoName(typeof(string)));
+            Assert.Null(builder.GetDtoName(typeof(Uri)));
 
             string dll = LocalServer.Compile("namespace Dtos {\n" + builder + "}", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dll"));
             Assembly dtos = Assembly.LoadFrom(dll);
@@ -56,6 +58,7 @@ namespace Util.Tests
             Assert.Equal(dtos.GetType("Dtos.CustomerDto"), order.GetProperty("Buyer").PropertyType);
             Assert.Equal(typeof(List<>).MakeGenericType(dtos.GetType("Dtos.ItemDto")), order.GetProperty("Items").PropertyType);
             Assert.Equal(order.MakeArrayType(), dtos.GetType("Dtos.CustomerDto").GetProperty("Orders").PropertyType);
+            Assert.Equal(typeof(Uri), dtos.GetType("Dtos.CustomerDto").GetProperty("Link").PropertyType);
             Assert.Equal(typeof(DateTime?), dtos.GetType("Dtos.Item1Dto").GetProperty("When").PropertyType);
         }
 

@@ -20,7 +20,7 @@ namespace Util.Tests
         {
             Assert.True(Logger.IsUseedLogger);
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "not", "yet");
-            Parallel.For(0, 200, i => Logger.WriteLine("entry-" + i + "-" + new string('x', 300), "T" + i, folder));
+            Parallel.For(0, 200, i => Logger.WriteLine("entry-" + i + "-" + new string('x', 300), "T" + i, i % 2 == 0 ? folder : Path.Combine(folder, ".")));
             string text = File.ReadAllText(DayFile(folder));
             for (int i = 0; i < 200; i++)
                 Assert.Contains(" T" + i + Environment.NewLine + "entry-" + i + "-" + new string('x', 300) + Environment.NewLine, text);

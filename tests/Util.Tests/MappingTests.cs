@@ -81,6 +81,8 @@ namespace Util.Tests
             Assert.Equal("(((Age > @p0 AND Name = @p1)) OR (Age < @p2)) AND (Active = @p3)", resolver.SqlWhere);
             Assert.Equal(new[] { "@p0", "@p1", "@p2", "@p3" }, resolver.Parameters.ConvertAll(p => p.ParameterName));
             Assert.IsType<SqlParameter>(resolver.Parameters[0]);
+            string name = "Ann";
+            Assert.Throws<NotSupportedException>(() => resolver.ResolveExpression((Expression<Func<Person, bool>>)(x => name.Contains(x.Name))));
         }
     }
 }

@@ -93,6 +93,10 @@ namespace Util.Common
 			return (OutModel)Resolve(typeof(OutModel), prameters ?? new object[0]);
 		}
 
+		/// <summary>
+		/// 解析类型：优先用注册的工厂或构造函数，未注册时取参数最多的公共构造函数
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static object Resolve(Type type, object[] prameters)
 		{
 			ServiceEntry entry;
