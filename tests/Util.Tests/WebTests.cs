@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Text;
 using System.Web;
 using Util.Common;
@@ -135,6 +136,14 @@ namespace Util.Tests
             WebHelperException error = Assert.Throws<WebHelperException>(() => WebHelper.HttpGet(_server.Url + "missing", new WebRequestArgument { ResponseEncoding = "GBK" }));
             Assert.Equal(Gbk, error.SourceEncoding);
             Assert.Equal(Gbk.GetString(Encoding.UTF8.GetBytes("服务器错误 /missing")), WebHelper.GetContent(error));
+        }
+
+        [Fact]
+        public void CertificatePassesOnlyWithoutPolicyErrors()
+        {
+            Assert.True(WebHelper.RemoteCertificateValidate(null, null, null, SslPolicyErrors.None));
+            Assert.False(WebHelper.RemoteCertificateValidate(null, null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+            Assert.False(WebHelper.RemoteCertificateValidate(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
     }
 }
