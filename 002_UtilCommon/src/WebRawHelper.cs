@@ -140,35 +140,37 @@ namespace Util.Common
                 Uri url = new Uri(f);
                 return GoRequest(url, m);
             }
-            catch { errorText.Clear().Append("生成URL对象时失败，可能该URL非法"); return null; }
+            catch (UriFormatException) { errorText.Clear().Append("生成URL对象时失败，可能该URL非法"); return null; }
+            catch (Exception ex) { errorText.Clear().Append(ex.Message); return null; }
         }
         /// <summary>
         /// 发送一个请求，并返回二进制数据流
         /// </summary>
         private MemoryStream GoRequest(Uri f, string m = null)
         {
+            errorText.Clear(); ResponseRawData.Clear();
             if (ResponseHeaders != null)
             {
                 string[] cookies = ResponseHeaders.GetHeaderArray("Set-Cookie"); ResponseHeaders = null;
-                if (cookies != null) foreach (string t in cookies) Cookies.Add(t);
+                if (cookies != null) foreach (string t in cookies) if (!Cookies.Exists(c => c.Split('=')[0] == t.Split('=')[0])) Cookies.Add(t.Split(';')[0]);
             }
             HttpWebRequest hwr = (HttpWebRequest)HttpWebRequest.Create(f);
             if (ConfigurationManager.AppSettings["WebReqProxy"] != null)
                 hwr.UseDefaultCredentials = true;
             if (f.Scheme.ToLower().Equals("https"))
                 ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-            hwr.Timeout = TimeOut;
+            hwr.Timeout = TimeOut == 0 ? System.Threading.Timeout.Infinite : TimeOut;
             hwr.AllowAutoRedirect = false;
             hwr.KeepAlive = false;
-            List<string> cookies0 = new List<string>(Cookies); Cookies = new List<string>();
-            string cookieHeader = string.Join("; ", cookies0.Where(t => t.Split('=').Length == 2).ToArray());
+            List<string> cookies0 = new List<string>(Cookies);
+            string cookieHeader = string.Join("; ", cookies0.Where(t => t.Contains("=")).ToArray());
             if (cookieHeader != "") hwr.Headers.Set(HttpRequestHeader.Cookie, cookieHeader);
             for (int i = 0; i < RequestHeaders.Count; i++)
                 try { hwr.Headers.Set(RequestHeaders[i].Split(new char[] { ':' }, 2)[0], RequestHeaders[i].Split(new char[] { ':' }, 2)[1].Trim()); }
                 catch { }
             if (m != null)
             {
-                m = Pack(m, "ASCII");
+                m = Pack(m, "UTF-8");
                 hwr.ContentType = "application/x-www-form-urlencoded";
                 hwr.Method = "POST";
                 hwr.ContentLength = m.Length;
@@ -181,7 +183,7 @@ namespace Util.Common
                 hwr.Method = "GET";
             }
             HttpWebResponse hws;
-            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) { hws.Close(); return GoRequest(new Uri(hws.GetResponseHeader("location"))); } }
+            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) { Cookies = AnalyseCookies(hws.Headers, Cookies0: Cookies); hws.Close(); return GoRequest(new Uri(hws.GetResponseHeader("location"))); } }
             catch (WebException ex) { errorText.Clear().Append(ex.Message); return null; }
             Cookies = AnalyseCookies(hws.Headers, Cookies0: Cookies);
             ResponseHeaders = ReconstructResponseHeader(hws);
@@ -335,7 +337,7 @@ namespace Util.Common
         {
             List<string> Cookies = Cookies0 == null ? new List<string>() : new List<string>(Cookies0);
             string[] pairs = sh.GetValues("Set-Cookie");
-            if (pairs != null) foreach (string tCookie in pairs) { string[] temp = tCookie.Split(';'); if (temp.Length > 0 && !Cookies.Exists(f => f.Split('=')[0] == temp[0])) Cookies.Add(temp[0]); }
+            if (pairs != null) foreach (string tCookie in pairs) { string[] temp = tCookie.Split(';'); if (temp.Length > 0) { Cookies.RemoveAll(f => f.Split('=')[0] == temp[0].Split('=')[0]); Cookies.Add(temp[0]); } }
             return Cookies;
         }
         #endregion
@@ -348,7 +350,7 @@ namespace Util.Common
             StringBuilder b = new StringBuilder(s.Length * 3);
             Encoding e = Encoding.GetEncoding(EncodingName);
             if (e == null) throw new ArgumentNullException(null, "未能成功加载编码方式");
-            foreach (byte t in e.GetBytes(s)) b.Append("%" + t.ToString("X").PadLeft(2, '0'));
+            foreach (byte t in e.GetBytes(s)) b.Append(t == '&' || t == '=' ? ((char)t).ToString() : "%" + t.ToString("X").PadLeft(2, '0'));
             return b.ToString();
         }
 

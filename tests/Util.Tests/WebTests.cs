@@ -55,6 +55,7 @@ namespace Util.Tests
                     LocalServer.Write(c, "set");
                     break;
                 case "/jump":
+                    c.Response.Headers.Add("Set-Cookie", "via=jump; path=/");
                     c.Response.Redirect(request.Url.GetLeftPart(UriPartial.Authority) + "/echo?jumped=1");
                     LocalServer.Write(c, "", status: 302);
                     break;
@@ -86,8 +87,9 @@ namespace Util.Tests
             Assert.Equal("set", raw.GetHtml(_server.Url + "setcookie"));
             Assert.Equal("sid=abc;lang=zh", raw.GetCookieHeaders());
             Assert.Equal("GET|||sid=abc; lang=zh|", raw.GetHtml(_server.Url + "echo"));
-            Assert.Equal("GET|?jumped=1|||", raw.GetHtml(_server.Url + "jump"));
-            Assert.Equal("POST||application/x-www-form-urlencoded||%61%3D%31", raw.GetHtml(_server.Url + "echo", "a=1"));
+            raw.Cookies.Add("tok=x=y");
+            Assert.Equal("GET|?jumped=1||sid=abc; lang=zh; tok=x=y; via=jump|", raw.GetHtml(_server.Url + "jump"));
+            Assert.Equal("POST||application/x-www-form-urlencoded|sid=abc; lang=zh; tok=x=y; via=jump|%61=%31&%62=%E5%BC%A0", raw.GetHtml(_server.Url + "echo", "a=1&b=张"));
             raw.IsJumpLocation = false;
             Assert.Equal("", raw.GetHtml(_server.Url + "jump"));
             Assert.Equal(_server.Url + "echo?jumped=1", raw.ResponseHeaders.Location);
@@ -97,6 +99,11 @@ namespace Util.Tests
             Assert.Null(raw.GetHtml("not a url"));
             Assert.True(raw.HasError);
             Assert.Contains("URL", raw.Error);
+            raw.TimeOut = 0;
+            string last = raw.GetHtml(_server.Url + "echo?t=0");
+            Assert.Equal("GET|?t=0||sid=abc; lang=zh; tok=x=y; via=jump|", last);
+            Assert.False(raw.HasError);
+            Assert.Equal(last, Encoding.UTF8.GetString(raw.ResponseRawData.ToArray()));
         }
 
         [Fact]
