@@ -154,7 +154,7 @@ namespace Util.Common
             try
             {
                 //读取文件
-                FileStream getFile = new FileStream(fileName, System.IO.FileMode.Open);
+                FileStream getFile = new FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 //创建SHA1对象
                 System.Security.Cryptography.SHA1 getSHA1 = System.Security.Cryptography.SHA1.Create();
                 //计算加密值
@@ -178,13 +178,13 @@ namespace Util.Common
         internal static string ComputeHash(string text, string salt)
         {
             System.Security.Cryptography.SHA1 sha;
-            ASCIIEncoding enc;
+            UTF8Encoding enc;
             string sResult = "";
             string temp = text+salt;
             if (temp != null && temp.Length != 0)
             {
                 sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-                enc = new ASCIIEncoding();
+                enc = new UTF8Encoding();
                 byte[] dataToHash = enc.GetBytes(temp);
                 byte[] dataHashed = sha.ComputeHash(dataToHash);
                 sResult = BitConverter.ToString(dataHashed).Replace("-", "");

@@ -27,7 +27,8 @@ namespace Util.Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "abc");
-            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Encrypter.SHA1File(file));
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Encrypter.SHA1File(file));
 
             string des8 = Encrypter.DesEncrypt("机密 text", "k3y-8chr");
             Assert.Equal(des8, Encrypter.DesEncrypt("机密 text", "k3y-8chr-and-more"));
