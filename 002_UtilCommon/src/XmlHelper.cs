@@ -32,6 +32,7 @@ namespace Util.Common
             {
                 if (stream != null)
                     stream.Close();
+                throw;
             }
         }
 

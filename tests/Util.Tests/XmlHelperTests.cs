@@ -23,6 +23,7 @@ namespace Util.Tests
             List<Student> fromFile = (List<Student>)XmlHelper.Deserialize(file, typeof(List<Student>));
             Assert.Equal(new[] { "张三", "Li" }, fromFile.ConvertAll(s => s.Name));
             Assert.Null(XmlHelper.Deserialize(file + ".missing", typeof(List<Student>)));
+            Assert.Throws<DirectoryNotFoundException>(() => XmlHelper.Serialiaze(Path.Combine(file + ".missing", "x.xml"), students, typeof(List<Student>)));
 
             string text = XmlHelper.SerialiazeText(students, typeof(List<Student>));
             Assert.Equal(20, ((List<Student>)XmlHelper.DeserializeText(text, typeof(List<Student>)))[1].Age);
