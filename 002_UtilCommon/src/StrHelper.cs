@@ -369,7 +369,7 @@ namespace Util.Common
                 if (ChineseCharToPinyin.IsHanZi(c) == true)
                     chineseCounts++;
             }
-            return length - chineseCounts;
+            return length;
         }
 
         /// <summary>

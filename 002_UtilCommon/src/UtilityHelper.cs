@@ -37,9 +37,9 @@ namespace Util.Common
             int[] source = new int[13];
             for (int i = 0; i < 13; i++)
             {
-                source[i] = ~unchecked((int)Convert.ToInt64(str.Substring(i * 3, 3)));
+                source[i] = unchecked((int)(Convert.ToInt64(str.Substring(i * 3, 3)) % ((long)maxNumber + 1)));
             }
-            // Two 3-digit pieces can be equal; a repeated value would keep the loop below from ever
+            // Two pieces can give the same number; a repeated value would keep the loop below from ever
             // filling the list, so each value is kept once.
             source = source.Distinct().ToArray();
             maxNumber = source.Length;
@@ -560,7 +560,7 @@ namespace Util.Common
         public static int GetTotalDays(int year)
         {
             int days;
-            switch (year % 4)
+            switch (year % 4 == 0 && (year % 100 != 0 || year % 400 == 0) ? 0 : 1)
             {
                 case 0:
                     days = 366; //闰年
@@ -582,7 +582,7 @@ namespace Util.Common
             switch (month)
             {
                 case 2:
-                    switch (year % 4)
+                    switch (year % 4 == 0 && (year % 100 != 0 || year % 400 == 0) ? 0 : 1)
                     {
                         case 0:
                             days = 29; //闰年 
@@ -1023,8 +1023,8 @@ namespace Util.Common
             for (var i = 0; i < result.Length; i += 2)
                 bytes[i / 2] = Convert.ToByte(result.Substring(i, 2), 16);
             var writer = new System.IO.BinaryWriter(new System.IO.FileStream(full, System.IO.FileMode.Create));
-            writer.Write(bytes);
-            writer.Close();
+            try { writer.Write(bytes); }
+            finally { writer.Close(); }
             return full;
         }
 

@@ -150,7 +150,7 @@ namespace Util.Common
                 {
                     foreach (var header in this.Headers)
                     {
-                        var arrHeader = header.Split(new string[] { ":" }, 2, StringSplitOptions.RemoveEmptyEntries);
+                        var arrHeader = header.Split(new string[] { ":" }, 2, StringSplitOptions.None);
                         Headers.Add(arrHeader[0], arrHeader[1]);
                     }
                 }

@@ -14,7 +14,7 @@ namespace Util.Tests
             Assert.Equal("LV", StrHelper.GetPinYinString("绿"));
             Assert.Equal("abZHONG WEN", StrHelper.GetPinYinString("ab中文"));
             Assert.Equal("A", StrHelper.GetPinYinString("丂阿"));
-            Assert.Equal(2, StrHelper.GetStringLength("中文ab"));
+            Assert.Equal(4, StrHelper.GetStringLength("中文ab"));
         }
 
         [Fact]

@@ -107,7 +107,8 @@ namespace Plugin
                 Task<List<int>> call = Task.Run(() => UtilityHelper.CreateRandomNumbers(5));
                 Assert.True(call.Wait(5000), "CreateRandomNumbers did not return");
                 Assert.Equal(call.Result.Count, call.Result.Distinct().Count());
-                Assert.InRange(call.Result.Count, 2, 13);
+                Assert.InRange(call.Result.Count, 2, 6);
+                Assert.All(call.Result, n => Assert.InRange(n, 0, 5));
             }
         }
 
