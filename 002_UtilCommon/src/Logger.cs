@@ -75,13 +75,13 @@ namespace Util.Common
             // A missing key keeps logging on. Any present value other than "true" or "1", after
             // trimming and lower-casing, turns it off: " TRUE " keeps it on, "yes" or "false"
             // turns it off.
-            string text = ConfigurationManager.AppSettings["IsWriteLog"];
+            string setting = ConfigurationManager.AppSettings["IsWriteLog"];
 
-            if(text != null)
+            if(setting != null)
             {
-                string text2 = text.Trim().ToLower();
+                string value = setting.Trim().ToLower();
 
-                if(!(text2 == "true") && !(text2 == "1"))
+                if(value != "true" && value != "1")
                 {
                     isWriteLog = false;
                 }
