@@ -25,13 +25,13 @@ namespace Util.Common
 			{
 				_interval = f;
 			}
-			_interval *= 10000;
+			_interval *= (int)TimeSpan.TicksPerMillisecond;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsValid(string account = null, int milliseconds = 0)
 		{
-			long interval = milliseconds > 0 ? milliseconds * 10000L : _interval;
+			long interval = milliseconds > 0 ? milliseconds * TimeSpan.TicksPerMillisecond : _interval;
 			long now = DateTime.Now.Ticks;
 			bool valid = false;
 			_windows.AddOrUpdate(account ?? string.Empty, key =>

@@ -28,7 +28,7 @@ namespace Util.Common
 
         private static readonly int[] shifts = { 7, 12, 17, 22, 5, 9, 14, 20, 4, 11, 16, 23, 6, 10, 15, 21 };
 
-        private static readonly uint[] sines = Enumerable.Range(1, 64).Select(i => (uint)(long)Math.Floor(Math.Abs(Math.Sin(i)) * 4294967296.0)).ToArray();
+        private static readonly uint[] sines = Enumerable.Range(1, 64).Select(i => (uint)Math.Floor(Math.Abs(Math.Sin(i)) * 4294967296.0)).ToArray();
 
         /// <summary>
         /// All arithmetic here is on uint, and C# is unchecked by default, so sums wrap modulo 2^32

@@ -480,18 +480,18 @@ namespace Util.Common
         ///</summary>
         public static DateTime GetDefaultTime()
         {
-            DateTime time1 = new DateTime(0x76c, 7, 1, 13, 0, 2);
-            DateTime dtBase = DateTime.MinValue.AddYears(0x76b);
+            DateTime time1 = new DateTime(1900, 7, 1, 13, 0, 2);
+            DateTime dtBase = DateTime.MinValue.AddYears(1899);
             if (DateTime.Now > time1)
             {
                 return time1;
             }
-            DateTime time3 = new DateTime(0x76b, 12, 0x1f, 13, 0, 3);
+            DateTime time3 = new DateTime(1899, 12, 31, 13, 0, 3);
             if (DateTime.Now > time3)
             {
                 return dtBase;
             }
-            return new DateTime(0x76b, 1, 1, 13, 0, 4);
+            return new DateTime(1899, 1, 1, 13, 0, 4);
         }
         /// <summary>
         /// 获得两个日期之间的月份数
