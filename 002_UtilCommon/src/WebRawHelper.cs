@@ -123,22 +123,22 @@ namespace Util.Common
             if (ms == null) return null;
             ms.Position = 0;
             string htmlstring = new StreamReader(ms, Encoding.UTF8).ReadToEnd();
-            string Encoding0 = ReqestEncoding;
-            if (Encoding0 == null || Encoding0 == "") Encoding0 = ResponseHeaders.GetBodyCharset();
-            if (Encoding0 == null || Encoding0 == "" || Encoding0.ToLower() == "utf-8") return htmlstring;//结果已经是UTF-8就不转换
-            try { htmlstring = Encoding.GetEncoding(Encoding0).GetString(ms.ToArray()); }
+            string charset = ReqestEncoding;
+            if (charset == null || charset == "") charset = ResponseHeaders.GetBodyCharset();
+            if (charset == null || charset == "" || charset.ToLower() == "utf-8") return htmlstring;//结果已经是UTF-8就不转换
+            try { htmlstring = Encoding.GetEncoding(charset).GetString(ms.ToArray()); }
             catch { }
             return htmlstring;
         }
         /// <summary>
         /// 发送一个请求，并返回二进制数据流
         /// </summary>
-        private MemoryStream GoRequest(string f, string m = null)
+        private MemoryStream GoRequest(string url, string postData = null)
         {
             try
             {
-                Uri url = new Uri(f);
-                return GoRequest(url, m);
+                Uri uri = new Uri(url);
+                return GoRequest(uri, postData);
             }
             catch (UriFormatException) { errorText.Clear().Append("生成URL对象时失败，可能该URL非法"); return null; }
             catch (Exception ex) { errorText.Clear().Append(ex.Message); return null; }
@@ -146,7 +146,7 @@ namespace Util.Common
         /// <summary>
         /// 发送一个请求，并返回二进制数据流
         /// </summary>
-        private MemoryStream GoRequest(Uri f, string m = null)
+        private MemoryStream GoRequest(Uri url, string postData = null)
         {
             errorText.Clear(); ResponseRawData.Clear();
             if (ResponseHeaders != null)
@@ -154,28 +154,27 @@ namespace Util.Common
                 string[] cookies = ResponseHeaders.GetHeaderArray("Set-Cookie"); ResponseHeaders = null;
                 if (cookies != null) foreach (string t in cookies) if (!Cookies.Exists(c => c.Split('=')[0] == t.Split('=')[0])) Cookies.Add(t.Split(';')[0]);
             }
-            HttpWebRequest hwr = (HttpWebRequest)HttpWebRequest.Create(f);
+            HttpWebRequest hwr = (HttpWebRequest)HttpWebRequest.Create(url);
             if (ConfigurationManager.AppSettings["WebReqProxy"] != null)
                 hwr.UseDefaultCredentials = true;
-            if (f.Scheme.ToLower().Equals("https"))
+            if (url.Scheme.ToLower().Equals("https"))
                 ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             hwr.Timeout = TimeOut == 0 ? System.Threading.Timeout.Infinite : TimeOut;
             hwr.AllowAutoRedirect = false;
             hwr.KeepAlive = false;
-            List<string> cookies0 = new List<string>(Cookies);
-            string cookieHeader = string.Join("; ", cookies0.Where(t => t.Contains("=")).ToArray());
+            string cookieHeader = string.Join("; ", Cookies.Where(t => t.Contains("=")).ToArray());
             if (cookieHeader != "") hwr.Headers.Set(HttpRequestHeader.Cookie, cookieHeader);
             for (int i = 0; i < RequestHeaders.Count; i++)
                 try { hwr.Headers.Set(RequestHeaders[i].Split(new char[] { ':' }, 2)[0], RequestHeaders[i].Split(new char[] { ':' }, 2)[1].Trim()); }
                 catch { }
-            if (m != null)
+            if (postData != null)
             {
-                m = Pack(m, "UTF-8");
+                postData = Pack(postData, "UTF-8");
                 hwr.ContentType = "application/x-www-form-urlencoded";
                 hwr.Method = "POST";
-                hwr.ContentLength = m.Length;
+                hwr.ContentLength = postData.Length;
                 StreamWriter sw = new StreamWriter(hwr.GetRequestStream());
-                sw.Write(m); sw.Close();
+                sw.Write(postData); sw.Close();
             }
             else
             {
@@ -183,9 +182,9 @@ namespace Util.Common
                 hwr.Method = "GET";
             }
             HttpWebResponse hws;
-            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) { Cookies = AnalyseCookies(hws.Headers, Cookies0: Cookies); hws.Close(); return GoRequest(new Uri(hws.GetResponseHeader("location"))); } }
+            try { hws = (HttpWebResponse)hwr.GetResponse(); if (hws.StatusCode == HttpStatusCode.Found && IsJumpLocation && hws.GetResponseHeader("location") != null) { Cookies = AnalyseCookies(hws.Headers, cookies: Cookies); hws.Close(); return GoRequest(new Uri(hws.GetResponseHeader("location"))); } }
             catch (WebException ex) { errorText.Clear().Append(ex.Message); return null; }
-            Cookies = AnalyseCookies(hws.Headers, Cookies0: Cookies);
+            Cookies = AnalyseCookies(hws.Headers, cookies: Cookies);
             ResponseHeaders = ReconstructResponseHeader(hws);
             using (hws) return PackStream(hws.GetResponseStream());
         }
@@ -333,12 +332,12 @@ namespace Util.Common
         /// <summary>
         /// 分析Cookies
         /// </summary>
-        private List<string> AnalyseCookies(WebHeaderCollection sh, List<string> Cookies0)
+        private List<string> AnalyseCookies(WebHeaderCollection sh, List<string> cookies)
         {
-            List<string> Cookies = Cookies0 == null ? new List<string>() : new List<string>(Cookies0);
+            List<string> result = cookies == null ? new List<string>() : new List<string>(cookies);
             string[] pairs = sh.GetValues("Set-Cookie");
-            if (pairs != null) foreach (string tCookie in pairs) { string[] temp = tCookie.Split(';'); if (temp.Length > 0) { Cookies.RemoveAll(f => f.Split('=')[0] == temp[0].Split('=')[0]); Cookies.Add(temp[0]); } }
-            return Cookies;
+            if (pairs != null) foreach (string tCookie in pairs) { string[] temp = tCookie.Split(';'); if (temp.Length > 0) { result.RemoveAll(f => f.Split('=')[0] == temp[0].Split('=')[0]); result.Add(temp[0]); } }
+            return result;
         }
         #endregion
         #region 
