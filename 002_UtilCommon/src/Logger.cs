@@ -57,7 +57,7 @@ namespace Util.Common
         /// With isThreadSafe true, ResolveName runs at most once even when threads race on first
         /// use, and an exception it throws is cached and rethrown on every later read.
         /// </summary>
-        private static Lazy<string> defaultLogPath = new Lazy<string>(new Func<string>(SingletonHolder.Instance.ResolveName), true);
+        private static Lazy<string> defaultLogPath = new Lazy<string>(SingletonHolder.Instance.ResolveName, true);
 
         public static bool IsUseedLogger
         {
